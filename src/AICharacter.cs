@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class AICharacter : Character
+{
+    private void Awake()
+    {
+        Init(firstPerson: false);
+    }
+
+    public override void Init(bool firstPerson = true)
+    {
+        base.Init(firstPerson);
+    }
+}

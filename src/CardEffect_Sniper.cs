@@ -1,0 +1,10 @@
+/// <summary>
+/// Equips the SNIPER on the local player through an EquipWeapon RPC to all clients.
+/// </summary>
+public class CardEffect_Sniper : ICardEffect
+{
+    public void Activate()
+    {
+        GameManager.Instance.LocalPlayer.photonView.RPC("EquipWeapon", Photon.Pun.RpcTarget.All, "SNIPER");
+    }
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class CardEffect_SpeedDown : ICardEffect
+{
+    public void Activate()
+    {
+        const float Multiplier = 0.625f;
+        const float BuffValue = 1f;
+
+        foreach(Character rv in GameManager.Instance.RivalPlayers)
+        {
+            rv.photonView.RPC(BuffConstants.APPLY_BUFF_METHOD, Photon.Pun.RpcTarget.All, BuffConstants.SPEED, Multiplier, (int)Buff.eType.Multiplier);
+            rv.photonView.RPC(BuffConstants.APPLY_BUFF_METHOD, Photon.Pun.RpcTarget.All, BuffConstants.SPEED_DOWN, BuffValue, (int)Buff.eType.Override);
+        }
+    }
+}

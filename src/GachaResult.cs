@@ -1,0 +1,7 @@
+/// <summary>
+/// Holds the cards drawn by one pack opening.
+/// </summary>
+public class GachaResult
+{
+    public Card[] cards;
+}

@@ -1,0 +1,27 @@
+/*
+ * Declares body parts, damage-type codes and the damage contract that every hittable collider
+ * implements.
+ */
+using UnityEngine;
+
+public enum BodyPart
+{
+	Head,
+	Torso,
+	Arm,
+	Leg
+}
+
+public enum eDamageType
+{
+    DAMAGE = 1,
+    ARMOR = 3,
+    HEAD = 2
+}
+
+public abstract class HitboxBase : MonoBehaviour
+{
+    public abstract bool IsHead { get; }
+    public abstract float TakeDamage(float baseDamage, string playerNickname);
+    public abstract void ApplyPoisonEffect(float poisonDamage);
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Whether a weapon is held in one hand or in two.
+/// </summary>
+public enum eWeaponGrip
+{
+
+    OneHand,
+    TwoHands
+}
