@@ -3,7 +3,6 @@
  * reference and leaves the sprite and text as they were.
  */
 using DG.Tweening;
-using FkF;
 using UnityEngine;
 
 public class CardBattleInfoWidget : MonoBehaviour

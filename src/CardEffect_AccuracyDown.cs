@@ -6,6 +6,6 @@ public class CardEffect_AccuracyDown : ICardEffect
     public void Activate()
     {
         foreach (var rival in GameManager.Instance.RivalPlayers)
-            rival.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "ACCURACY", 3f / 2f, ModifierActionType.MULTIPLY);
+            rival.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "ACCURACY", 3f / 2f, (int)Buff.eType.Multiplier);
     }
 }

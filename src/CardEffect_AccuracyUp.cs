@@ -5,6 +5,6 @@ public class CardEffect_AccuracyUp : ICardEffect
 {
     public void Activate()
     {
-        GameManager.Instance.LocalPlayer.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "ACCURACY", 3f / 4f, ModifierActionType.MULTIPLY);
+        GameManager.Instance.LocalPlayer.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "ACCURACY", 3f / 4f, (int)Buff.eType.Multiplier);
     }
 }

@@ -6,6 +6,6 @@ public class CardEffect_BigHead : ICardEffect
     public void Activate()
     {
         foreach (var rival in GameManager.Instance.RivalPlayers)
-            rival.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "HEAD_SIZE", 2f, ModifierActionType.MULTIPLY);
+            rival.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "HEAD_SIZE", 2f, (int)Buff.eType.Multiplier);
     }
 }

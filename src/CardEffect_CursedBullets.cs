@@ -7,6 +7,6 @@ public class CardEffect_CursedBullets : ICardEffect
     public void Activate()
     {
         foreach (var rival in GameManager.Instance.RivalPlayers)
-            rival.photonView.RPC("ApplyTemporalBuff", Photon.Pun.RpcTarget.All, "BULLET_REGEN", -0.5f, ModifierActionType.ADD, 10f);
+            rival.photonView.RPC("ApplyTemporalBuff", Photon.Pun.RpcTarget.All, "BULLET_REGEN", -0.5f, (int)Buff.eType.Additive, 10f);
     }
 }

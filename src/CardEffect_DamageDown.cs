@@ -6,6 +6,6 @@ public class CardEffect_DamageDown : ICardEffect
     public void Activate()
     {
         foreach (var rival in GameManager.Instance.RivalPlayers)
-            rival.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "DAMAGE", 2.5f / 3.5f, ModifierActionType.MULTIPLY);
+            rival.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "DAMAGE", 2.5f / 3.5f, (int)Buff.eType.Multiplier);
     }
 }

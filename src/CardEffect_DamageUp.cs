@@ -5,6 +5,6 @@ public class CardEffect_DamageUp : ICardEffect
 {
     public void Activate()
     {
-        GameManager.Instance.LocalPlayer.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "DAMAGE", 3.5f / 2.5f, ModifierActionType.MULTIPLY);
+        GameManager.Instance.LocalPlayer.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "DAMAGE", 3.5f / 2.5f, (int)Buff.eType.Multiplier);
     }
 }

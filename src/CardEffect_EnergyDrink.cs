@@ -5,6 +5,6 @@ public class CardEffect_EnergyDrink : ICardEffect
 {
     public void Activate()
     {
-        GameManager.Instance.LocalPlayer.photonView.RPC("ApplyTemporalBuff", Photon.Pun.RpcTarget.All, "ENERGY_DRINK", 3.5f / 2.5f, ModifierActionType.OVERRIDE, 8f);
+        GameManager.Instance.LocalPlayer.photonView.RPC("ApplyTemporalBuff", Photon.Pun.RpcTarget.All, "ENERGY_DRINK", 3.5f / 2.5f, (int)Buff.eType.Override, 8f);
     }
 }

@@ -10,7 +10,7 @@ public class CardEffect_HealthDown : ICardEffect
     {
         foreach (var rival in GameManager.Instance.RivalPlayers)
         {
-            rival.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "MAX_HEALTH", -50f, ModifierActionType.OVERRIDE);
+            rival.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "MAX_HEALTH", -50f, (int)Buff.eType.Override);
             rival.SendTakeDamageRPC(50f, eDamageType.DEFAULT, "HealthDown", 1f);
         }
     }

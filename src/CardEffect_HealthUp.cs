@@ -8,7 +8,7 @@ public class CardEffect_HealthUp : ICardEffect
 {
     public void Activate()
     {
-        GameManager.Instance.LocalPlayer.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "MAX_HEALTH", 50f, ModifierActionType.OVERRIDE);
+        GameManager.Instance.LocalPlayer.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "MAX_HEALTH", 50f, (int)Buff.eType.Override);
         GameManager.Instance.LocalPlayer.SendRestoreHealthRPC(50f, eDamageType.RESTORE_DEFAULT);
     }
 }

@@ -5,6 +5,6 @@ public class CardEffect_Helmet : ICardEffect
 {
     public void Activate()
     {
-        GameManager.Instance.LocalPlayer.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "HELMET", 1 - 0.7f, ModifierActionType.OVERRIDE);
+        GameManager.Instance.LocalPlayer.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "HELMET", 1 - 0.7f, (int)Buff.eType.Override);
     }
 }

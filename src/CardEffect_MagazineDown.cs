@@ -8,7 +8,7 @@ public class CardEffect_MagazineDown : ICardEffect
     {
         foreach (var rival in GameManager.Instance.RivalPlayers)
         {
-            rival.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "MAGAZINE", 0.5f, ModifierActionType.MULTIPLY);
+            rival.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "MAGAZINE", 0.5f, (int)Buff.eType.Multiplier);
             rival.photonView.RPC("MultiplyCurrentAmmo", Photon.Pun.RpcTarget.All, 1f / 2f);
         }
     }

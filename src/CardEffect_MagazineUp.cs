@@ -8,7 +8,7 @@ public class CardEffect_MagazineUp : ICardEffect
 {
     public void Activate()
     {
-        GameManager.Instance.LocalPlayer.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "MAGAZINE", 2f, ModifierActionType.MULTIPLY);
+        GameManager.Instance.LocalPlayer.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "MAGAZINE", 2f, (int)Buff.eType.Multiplier);
         GameManager.Instance.LocalPlayer.photonView.RPC("MultiplyCurrentAmmo", Photon.Pun.RpcTarget.All, 2f);
     }
 }

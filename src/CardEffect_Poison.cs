@@ -7,6 +7,6 @@ public class CardEffect_Poison : ICardEffect
     public void Activate()
     {
         foreach (var rival in GameManager.Instance.RivalPlayers)
-            rival.photonView.RPC("ApplyTemporalBuff", Photon.Pun.RpcTarget.All, "HEALTH_REGEN", -2f, ModifierActionType.ADD, 8f);
+            rival.photonView.RPC("ApplyTemporalBuff", Photon.Pun.RpcTarget.All, "HEALTH_REGEN", -2f, (int)Buff.eType.Additive, 8f);
     }
 }

@@ -5,6 +5,6 @@ public class CardEffect_PoisonBullets : ICardEffect
 {
     public void Activate()
     {
-        GameManager.Instance.LocalPlayer.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "POISON_BULLETS", 3f, ModifierActionType.ADD);
+        GameManager.Instance.LocalPlayer.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "POISON_BULLETS", 3f, (int)Buff.eType.Additive);
     }
 }

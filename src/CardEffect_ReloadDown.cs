@@ -6,6 +6,6 @@ public class CardEffect_ReloadDown : ICardEffect
     public void Activate()
     {
         foreach (var rival in GameManager.Instance.RivalPlayers)
-            rival.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "RELOAD_TIME", 1 / 2f, ModifierActionType.MULTIPLY);
+            rival.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "RELOAD_TIME", 1 / 2f, (int)Buff.eType.Multiplier);
     }
 }

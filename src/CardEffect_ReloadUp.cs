@@ -5,6 +5,6 @@ public class CardEffect_ReloadUp : ICardEffect
 {
     public void Activate()
     {
-        GameManager.Instance.LocalPlayer.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "RELOAD_TIME", 2f, ModifierActionType.MULTIPLY);
+        GameManager.Instance.LocalPlayer.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "RELOAD_TIME", 2f, (int)Buff.eType.Multiplier);
     }
 }

@@ -5,6 +5,6 @@ public class CardEffect_SmallHead : ICardEffect
 {
     public void Activate()
     {
-        GameManager.Instance.LocalPlayer.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "HEAD_SIZE", 0.5f, ModifierActionType.MULTIPLY);
+        GameManager.Instance.LocalPlayer.photonView.RPC("ApplyBuff", Photon.Pun.RpcTarget.All, "HEAD_SIZE", 0.5f, (int)Buff.eType.Multiplier);
     }
 }

@@ -6,7 +6,6 @@
  * so the latest call wins.
  */
 using DG.Tweening;
-using FkF;
 using UnityEngine;
 
 public class CardIconWidget : MonoBehaviour

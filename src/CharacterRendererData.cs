@@ -54,19 +54,19 @@ public class CharacterRendererData
 		m_mainMaterial = mainRenderer.material;
 	}
 
-	public void Show(bool main, bool outline)
+	public void Show(bool show, bool outline)
 	{
-		Show(main, outline, DEFAULT_OUTLINE_COLOR);
+		Show(show, outline, DEFAULT_OUTLINE_COLOR);
 	}
 
-	public void Show(bool main, bool outline, Color outlineColor)
+	public void Show(bool show, bool outline, Color outlineColor)
 	{
 		// Unity compares destroyed objects equal to null, so Show does nothing once either
 		// renderer is gone.
 		if (mainRenderer == null || outlineRenderer == null)
 			return;
 
-		mainRenderer.gameObject.SetActive(main);
+		mainRenderer.gameObject.SetActive(show);
 		outlineRenderer.gameObject.SetActive(outline);
 		m_outlineMaterial.SetColor("_Color", outlineColor);
 	}

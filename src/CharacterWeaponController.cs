@@ -236,8 +236,8 @@ public class CharacterWeaponController : CharacterSubmodule
                     BattleEffectsPool.Instance.SpawnDecal(tag, endPoint, -normal);
                     break;
                 // Head and back hits get an impact but no decal; any other state spawns nothing.
-                case eImpactState.HEAD:
-                case eImpactState.BACK:
+                case eImpactState.HEADSHOT:
+                case eImpactState.RIVAL_HIT:
                     BattleEffectsPool.Instance.SpawnImpact(tag, endPoint, normal);
                     break;
             }

@@ -7,7 +7,6 @@
  * which either resets for the next round or calls FinishMatch once a side has three wins.
  * FinishMatch saves the result and leaves the room, and OnLeftRoom loads the lobby.
  */
-using GunGodz.Core;
 using GunGodz.Users;
 using Photon.Pun;
 using UnityEngine;

@@ -4,21 +4,6 @@
  */
 using UnityEngine;
 
-public enum BodyPart
-{
-	Head,
-	Torso,
-	Arm,
-	Leg
-}
-
-public enum eDamageType
-{
-    DAMAGE = 1,
-    ARMOR = 3,
-    HEAD = 2
-}
-
 public abstract class HitboxBase : MonoBehaviour
 {
     public abstract bool IsHead { get; }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using GunGodz.Business.Weapon;
 using Photon.Pun;
 using GunGodz.Users;
 using GunGodz.SaveLoad;

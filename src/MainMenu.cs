@@ -13,6 +13,7 @@ using GunGodz.Users;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using DG.Tweening;
 
 #pragma warning disable CS4014
 

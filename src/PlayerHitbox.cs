@@ -19,7 +19,7 @@ public class PlayerHitbox : HitboxBase
 
     public override float TakeDamage(float baseDamage, string playerNickname)
     {
-        eDamageType damageType = m_bodyPart == BodyPart.Head ? eDamageType.HEAD : eDamageType.DAMAGE;
+        eDamageType damageType = m_bodyPart == BodyPart.Head ? eDamageType.HEADSHOT : eDamageType.DEFAULT;
         Debug.Log("Damage player!!");
         var multiplier = GetArmorMultiplier(ref damageType);
         // For example, base 30 with head multiplier 2, a helmet buff of 0.5 and Titan active gives

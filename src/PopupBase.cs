@@ -7,6 +7,11 @@ using DG.Tweening;
 
 public class PopupBase<T> : MenuBase<T> where T : PopupBase<T>
 {
+    /// <summary>
+    /// How long the show and hide transitions last: the longer of the fade and the scale.
+    /// </summary>
+    public const float ANIMATION_SECONDS = 0.5f;
+
     [Space]
     [SerializeField] protected CanvasGroup    m_background = default;
     [SerializeField] protected RectTransform  m_content = default;

@@ -249,8 +249,8 @@ public class Turret : MonoBehaviourPun, IPunObservable
                     BattleEffectsPool.Instance.SpawnDecal(tag, endPoint, -normal);
                     break;
                 }
-                case eImpactState.KILL:
-                case eImpactState.MULTIKILL:
+                case eImpactState.HEADSHOT:
+                case eImpactState.RIVAL_HIT:
                 {
                     // hit character
                     BattleEffectsPool.Instance.SpawnImpact("Blood", endPoint, normal);

@@ -4,7 +4,6 @@
  * message. Init must run before any hit widget is shown, because it prepares the card controller
  * and creates the hit widget pool.
  */
-using FkF;
 using UnityEngine;
 using System;
 

@@ -5,11 +5,11 @@
  */
 using UnityEngine;
 
-public class Vector3Extensions {
+public static class Vector3Extensions {
     /// <summary>
     /// `velocity` must be kept by the caller between calls.
     /// </summary>
-    public static Vector3 SmoothDampAngle(Vector3 current, Vector3 target, ref Vector3 velocity, float smoothTime) {
+    public static Vector3 SmoothDampAngle(this Vector3 current, Vector3 target, ref Vector3 velocity, float smoothTime) {
         current.x = Mathf.SmoothDampAngle(current.x, target.x, ref velocity.x, smoothTime);
         current.y = Mathf.SmoothDampAngle(current.y, target.y, ref velocity.y, smoothTime);
         current.z = Mathf.SmoothDampAngle(current.z, target.z, ref velocity.z, smoothTime);

@@ -6,9 +6,7 @@
  * deactivation.
  */
 using DG.Tweening;
-using FkF.Utils;
 using UnityEngine;
-using Localization;
 using GunGodz.Users;
 
 public class VersusCanvasController : MonoBehaviour

@@ -1,4 +1,3 @@
-using Galtevex.FKF.Utils;
 using Photon.Pun;
 using System.Collections.Generic;
 using UnityEngine;

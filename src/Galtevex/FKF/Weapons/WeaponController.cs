@@ -2,7 +2,6 @@ using Photon.Pun;
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
 using System.Collections;
-using Galtevex.FKF.Utils;
 
 namespace Galtevex.FKF.Weapons
 {
