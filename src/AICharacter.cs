@@ -4,6 +4,7 @@ public class AICharacter : Character
 {
     private void Awake()
     {
+        SetSubcontrollerReferences();
         Init(firstPerson: false);
     }
 

@@ -14,8 +14,8 @@ public class DestroyCountdown : MonoBehaviour {
     }
 
     void Update() {
-        m_time -= Time.deltaTime;
-        if(m_time <= 0.0f) {
+        m_countdown -= Time.deltaTime;
+        if(m_countdown <= 0.0f) {
             Destroy(gameObject);
         }
     }

@@ -1,8 +1,8 @@
 /*
  * Single access point for the battle HUD. A static Instance exposes the crosshair, ammo, health,
  * score, cards and versus controllers. It also spawns floating hit widgets and shows the victory
- * message. Init must run before any hit widget is shown, because it prepares the card controller
- * and creates the hit widget pool.
+ * message. Init must run before any hit widget is shown, because it prepares the card and health
+ * controllers and creates the hit widget pool.
  */
 using UnityEngine;
 using System;
@@ -63,6 +63,7 @@ public class UIBattleController : MonoBehaviour
     public void Init()
     {
         m_cardsController.Init();
+        m_healthController.Init();
 
         // The pool is created here rather than in Awake, so ShowHitWidget has nothing to spawn
         // from until Init has run.

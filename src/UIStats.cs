@@ -121,6 +121,8 @@ public class RivalData
             Stats = new NemesisStats();
             return;
         }
+
+        Stats = GunGodz.Users.User.Instance.stats.GetNemesisStats(UniqueId);
     }
 
     public void AddMatchResult(bool victory)

@@ -85,6 +85,8 @@ namespace GunGodz.Server {
 
             m_listener = new HttpListener();
             m_listener.Prefixes.Add(Address);
+            // The game's default address names the loopback host "localhost"; answer that name too.
+            m_listener.Prefixes.Add(string.Format("http://localhost:{0}/", m_settings.PlayLabPort));
             try {
                 m_listener.Start();
             } catch(Exception e) {

@@ -89,16 +89,28 @@ namespace GunGodz.Users {
         /// </summary>
         public readonly CardInventory cards;
 
+        /// <summary>
+        /// Match totals and the record against each logged-in rival, for this run of the game.
+        /// </summary>
+        public readonly UserStatsService stats;
+
         public bool IsLoggedIn => PlayLab.Instance.IsLoggedIn;
         public bool IsGuest => !PlayLab.Instance.IsLoggedIn;
         
         public User() {
             this.cards = new CardInventory();
+            this.stats = new UserStatsService();
         }
 
         public void Init() {}
 
         public void AddMatchResult(bool victory) {
+            stats.totalMatchs++;
+            if(victory) {
+                stats.lifetimeVictories++;
+            } else {
+                stats.lifetimeLoses++;
+            }
         }
 
         public void RefreshProgress() {
