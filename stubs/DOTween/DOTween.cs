@@ -118,9 +118,11 @@ namespace DG.Tweening
         {
             m_started = true;
             m_position = Math.Min(position, m_duration);
+            // At its end a sequence leaves each of its tweens at its own end, however the times round.
+            bool end = m_position >= m_duration;
             foreach (var (at, tween) in m_items.ToArray())
             {
-                if (m_position >= at && !tween.m_killed && !tween.m_completed) tween.Goto(m_position - at);
+                if (m_position >= at && !tween.m_killed && !tween.m_completed) tween.Goto(end ? tween.m_duration : m_position - at);
             }
             m_callbacks.Sort((a, b) => a.at.CompareTo(b.at));
             while (m_callbacksDone < m_callbacks.Count && m_callbacks[m_callbacksDone].at <= m_position && !m_killed)

@@ -1,7 +1,8 @@
 /*
  * Stand-in for the PlayLab backend that the game's PlayLab class (src/PlayLab.cs) talks to:
- * an HTTP server on http://127.0.0.1:PORT/ keeping accounts and each user's public/private data
- * in the JSON data file (PlayLabData.cs), saved after every change.
+ * an HTTP server on http://127.0.0.1:PORT/ (also answering as http://localhost:PORT/) keeping
+ * accounts and each user's public/private data in the JSON data file (PlayLabData.cs), saved after
+ * every change.
  *
  * Every call is a POST of a JSON object to one path. Every body may carry "game_id" (accepted,
  * not checked); the calls marked [session] need "token", the session that /login answered.

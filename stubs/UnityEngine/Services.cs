@@ -126,11 +126,19 @@ namespace UnityEngine
         public override string ToString() => $"{width} x {height}";
     }
 
+    /// <summary>
+    /// The window: 1920 x 1080 full screen until set; like the Unity player, it keeps the last size
+    /// and mode in PlayerPrefs (the Screenmanager keys) and starts with them the next time.
+    /// </summary>
     public static class Screen
     {
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
-        public static bool fullScreen { get; set; } = true;
+        private const string WIDTH = "Screenmanager Resolution Width";
+        private const string HEIGHT = "Screenmanager Resolution Height";
+        private const string FULLSCREEN = "Screenmanager Is Fullscreen mode";
+
+        public static int width => PlayerPrefs.GetInt(WIDTH, 1920);
+        public static int height => PlayerPrefs.GetInt(HEIGHT, 1080);
+        public static bool fullScreen { get { return PlayerPrefs.GetInt(FULLSCREEN, 1) == 1; } set { PlayerPrefs.SetInt(FULLSCREEN, value ? 1 : 0); } }
 
         public static Resolution[] resolutions { get; } =
         {
@@ -141,8 +149,8 @@ namespace UnityEngine
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
-            Screen.width = width;
-            Screen.height = height;
+            PlayerPrefs.SetInt(WIDTH, width);
+            PlayerPrefs.SetInt(HEIGHT, height);
             fullScreen = fullscreen;
         }
     }
