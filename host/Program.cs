@@ -3,7 +3,7 @@
  * frame loop in real time at 60 fps until Application.Quit or the end of the input. Input is typed
  * lines on stdin, or a file named as the argument, run one after another between frames:
  *   click NAME | type NAME TEXT | set NAME VALUE | key KEY | hold KEY|mouse0 SECONDS
- *   axis NAME VALUE SECONDS | wait SECONDS | until TEXT SECONDS | show | quit
+ *   press KEY | release KEY | axis NAME VALUE SECONDS | wait SECONDS | until TEXT SECONDS | show | quit
  * NAME is an object's name or the end of its path ("Panel/m_quitButton"); NAME#N is the N-th
  * active one so named, in hierarchy order. A word with spaces goes in double quotes. `until`
  * waits for a Debug.Log line (since the last `until`) or a visible label holding TEXT; past
@@ -86,6 +86,8 @@ public static class Program
                 case "set": Use(words[1], go => UIInput.Set(go, string.Join(" ", words.Skip(2)), out string reason) ? null : reason); return null;
                 case "key": Input.Tap(Key(words[1])); return null;
                 case "hold": return Hold(Key(words[1]), Number(words[2]));
+                case "press": Input.Press(Key(words[1])); return null;
+                case "release": Input.Release(Key(words[1])); return null;
                 case "axis": return Axis(string.Join(" ", words.Skip(1).Take(words.Count - 3)), Number(words[^2]), Number(words[^1]));
                 case "wait": return Wait(Number(words[1]));
                 case "until": return Until(string.Join(" ", words.Skip(1).Take(words.Count - 2)), Number(words[^1]));

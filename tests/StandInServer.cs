@@ -18,6 +18,8 @@ namespace GunGodz.Tests
     {
         public static int PlayLabPort { get; private set; }
         public static int PhotonPort { get; private set; }
+        /// <summary>The PlayLab data file the server keeps.</summary>
+        public static string DataFile => s_dataFile;
         private static string s_dataFile;
         private static Process s_process;
 

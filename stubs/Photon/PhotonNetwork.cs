@@ -4,7 +4,7 @@
 // Connecting, matchmaking (JoinRandomRoom fails with 32760 when no room is open), rooms and
 // players, custom properties, scene sync (AutomaticallySyncScene + LoadLevel), networked
 // Instantiate/Destroy, RPCs and OnPhotonSerializeView at SerializationRate. Everything received is
-// handled on the main thread at the start of each frame (Engine.s_networkTick); while a scene
+// handled on the main thread each frame before Update (Engine.s_networkTick); while a scene
 // loads, the rest waits for the next frame, when the scene's objects exist. Callbacks go to every
 // target added with AddCallbackTarget (MonoBehaviourPunCallbacks add themselves while enabled).
 // Not connected: IsConnected false, no room, empty player lists; RPC to All runs locally only.
@@ -396,7 +396,8 @@ namespace Photon.Pun
             var ids = new int[count];
             for (int i = 0; i < count; i++) ids[i] = AllocateViewId();
 
-            var go = InstantiateHere(prefab, position, rotation, ids, s_localPlayer.ActorNumber, data);
+            // As PUN does, the event goes out before the new object wakes, so what its Awake sends
+            // (RPCs) reaches the others after it.
             Send(new JObject
             {
                 ["op"] = "ev",
@@ -409,7 +410,7 @@ namespace Photon.Pun
                 ["owner"] = s_localPlayer.ActorNumber,
                 ["data"] = data == null ? JValue.CreateNull() : (JToken)encodedData,
             });
-            return go;
+            return InstantiateHere(prefab, position, rotation, ids, s_localPlayer.ActorNumber, data);
         }
 
         /// <summary>Clones the prefab with messages held, gives its views their ids and owner, then wakes it.</summary>

@@ -30,7 +30,7 @@ namespace UnityEngine
         internal static Action<float, float> s_tweenTick;
         /// <summary>Steps rigid bodies each frame; set by the physics stand-in.</summary>
         internal static Action<float> s_physicsTick;
-        /// <summary>Dispatches what the network brought, at the start of each frame; set by the Photon stand-in.</summary>
+        /// <summary>Dispatches what the network brought, each frame after Start and before Update; set by the Photon stand-in.</summary>
         internal static Action s_networkTick;
         /// <summary>Clears the libraries' own state on Reset.</summary>
         internal static event Action s_onReset;
@@ -59,8 +59,10 @@ namespace UnityEngine
         public static void Reset()
         {
             UseThisThread();
-            foreach (var go in s_objects.ToList()) if (!go.m_destroyed && go.transform.parent == null) DestroyNow(go);
-            s_objects.Clear();
+            // Assets (prefabs, the blanks of loaded data) are not scene objects: as in Unity they
+            // outlive the world, so the caches that hold them stay usable.
+            foreach (var go in s_objects.ToList()) if (!go.m_destroyed && !go.m_isAsset && go.transform.parent == null) DestroyNow(go);
+            s_objects.RemoveAll(go => go.m_destroyed || !go.m_isAsset);
             s_coroutines.Clear();
             s_invokes.Clear();
             s_timers.Clear();
@@ -102,7 +104,6 @@ namespace UnityEngine
         {
             UseThisThread();
             Time.Advance(deltaTime);
-            s_networkTick?.Invoke();
 
             foreach (var mb in LiveBehaviours().Where(b => !b.m_started && b.isActiveAndEnabled).ToList())
             {
@@ -110,6 +111,9 @@ namespace UnityEngine
                 mb.m_started = true;
                 Send(mb, "Start");
             }
+            // Between Start and Update, where PUN dispatches in FixedUpdate: a scene's Start runs
+            // before what the network brought for it.
+            s_networkTick?.Invoke();
             foreach (var mb in LiveBehaviours().ToList())
             {
                 if (!mb.m_destroyed && mb.m_started && mb.isActiveAndEnabled) Send(mb, "Update");

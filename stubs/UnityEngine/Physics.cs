@@ -1,7 +1,7 @@
 // Stand-in for Unity's physics, plain: colliders with a sphere, box or capsule shape in world
 // space (a capsule is tested as its bounding box), Raycast and OverlapSphere with layer masks,
-// CharacterController.Move on a flat ground at y = 0, Rigidbody velocity and gravity, and
-// OnTriggerEnter / OnCollisionEnter when a moving body starts to overlap a collider.
+// CharacterController.Move on a flat ground at y = 0 (its skin width above it), Rigidbody velocity
+// and gravity, and OnTriggerEnter / OnCollisionEnter when a moving body starts to overlap a collider.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -160,18 +160,19 @@ namespace UnityEngine
     {
         public float height = 2f;
         public float radius = 0.5f;
+        public float skinWidth = 0.08f;
         public bool isGrounded { get; private set; }
         public Vector3 velocity { get; private set; }
 
         internal override Vector3 LocalHalfExtents => new Vector3(radius, Math.Max(radius, height * 0.5f), radius);
 
-        /// <summary>Moves by motion and stops on the ground at y = 0.</summary>
+        /// <summary>Moves by motion and stops on the ground at y = 0, its skin width above it as in Unity.</summary>
         public CollisionFlags Move(Vector3 motion)
         {
             Vector3 start = transform.position;
             Vector3 end = start + motion;
             float bottom = center.y - height * 0.5f;
-            float floor = -bottom;
+            float floor = skinWidth - bottom;
             CollisionFlags flags = CollisionFlags.None;
             if (end.y <= floor + 1e-4f && motion.y <= 0f)
             {
