@@ -210,26 +210,29 @@ public class RoomManager : Singleton<RoomManager>, IConnectionCallbacks, IMatchm
             return;
         }
 
-        m_joinInProgress = false;
-        m_joiningPublicRoom = false;
-        m_leaveWhenJoined = false;
+        EndJoin();
     }
 
     public void OnCreateRoomFailed(short returnCode, string message) {
-        m_joinInProgress = false;
-        m_joiningPublicRoom = false;
-        m_leaveWhenJoined = false;
+        EndJoin();
         Listener?.OnCreateRoomFailed(returnCode, message);
     }
 
     public void OnJoinRoomFailed(short returnCode, string message) {
-        m_joinInProgress = false;
-        m_joiningPublicRoom = false;
-        m_leaveWhenJoined = false;
+        EndJoin();
         Listener?.OnJoinRoomFailed(returnCode, message);
     }
 
     public void OnLeftRoom() {
         Listener?.OnLeftRoom();
+    }
+
+    /// <summary>
+    /// The join asked for is over, answered or refused.
+    /// </summary>
+    private void EndJoin() {
+        m_joinInProgress = false;
+        m_joiningPublicRoom = false;
+        m_leaveWhenJoined = false;
     }
 }

@@ -30,8 +30,6 @@ namespace DG.Tweening
         internal TweenCallback m_onUpdate;
         internal TweenCallback m_onComplete;
 
-        public bool IsActive() => !m_killed;
-
         /// <summary>Moves the tween to a time in its span and applies the value there.</summary>
         internal abstract void Goto(float position);
 
@@ -87,7 +85,7 @@ namespace DG.Tweening
             m_position = Math.Min(position, m_duration);
             float t = m_duration <= 0f ? 1f : m_position / m_duration;
             try { m_setter(m_lerp(m_start, m_end, Eased(t))); }
-            catch (Exception e) when (e is NullReferenceException || e is MissingReferenceException) { m_killed = true; return; }
+            catch (NullReferenceException) { m_killed = true; return; }
             m_onUpdate?.Invoke();
             if (m_position >= m_duration) Complete();
         }
@@ -133,8 +131,6 @@ namespace DG.Tweening
             if (m_position >= m_duration) Complete();
         }
     }
-
-    public class MissingReferenceException : Exception { }
 
     public static class DOTween
     {

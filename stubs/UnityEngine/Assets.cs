@@ -9,14 +9,12 @@ namespace UnityEngine
     public class Texture : Object { }
     public class Texture2D : Texture { }
     public class Sprite : Object { }
-    public class Mesh : Object { }
 
     public class RenderTexture : Texture
     {
-        public bool IsCreated { get; private set; }
         public RenderTexture() { }
         public RenderTexture(RenderTexture template) { }
-        public bool Create() => IsCreated = true;
+        public bool Create() => true;
     }
 
     public class Material : Object
@@ -61,8 +59,7 @@ namespace UnityEngine
 
     public class TrailRenderer : Renderer
     {
-        public int positionCount { get; private set; }
-        public void Clear() => positionCount = 0;
+        public void Clear() { }
     }
 
     public class Camera : Behaviour
@@ -126,13 +123,10 @@ namespace UnityEngine
         public float length = 1f;
     }
 
+    /// <summary>No animation runs; the parameters and states the game sets have no reader.</summary>
     public class Animator : Behaviour
     {
-        private readonly Dictionary<int, object> m_parameters = new Dictionary<int, object>();
         public float speed = 1f;
-
-        /// <summary>Stand-in API: the last state Play started.</summary>
-        public string CurrentState { get; private set; } = "";
 
         public static int StringToHash(string name)
         {
@@ -144,13 +138,10 @@ namespace UnityEngine
             }
         }
 
-        public void Play(string stateName) => CurrentState = stateName;
-        public void SetBool(int id, bool value) => m_parameters[id] = value;
-        public void SetFloat(int id, float value) => m_parameters[id] = value;
-        public void SetInteger(int id, int value) => m_parameters[id] = value;
-        public bool GetBool(int id) => m_parameters.TryGetValue(id, out var v) && v is bool b && b;
-        public float GetFloat(int id) => m_parameters.TryGetValue(id, out var v) && v is float f ? f : 0f;
-        public int GetInteger(int id) => m_parameters.TryGetValue(id, out var v) && v is int i ? i : 0;
+        public void Play(string stateName) { }
+        public void SetBool(int id, bool value) { }
+        public void SetFloat(int id, float value) { }
+        public void SetInteger(int id, int value) { }
     }
 
     [Serializable]
@@ -160,8 +151,6 @@ namespace UnityEngine
         public float value;
         public float inSlope;
         public float outSlope;
-
-        public Keyframe(float time, float value) { this.time = time; this.value = value; inSlope = outSlope = 0; }
     }
 
     [Serializable]
@@ -170,11 +159,6 @@ namespace UnityEngine
         [SerializeField] private Keyframe[] m_Curve = new Keyframe[0];
         [SerializeField] private int m_PreInfinity = 2;
         [SerializeField] private int m_PostInfinity = 2;
-
-        public AnimationCurve() { }
-        public AnimationCurve(params Keyframe[] keys) { m_Curve = keys; }
-
-        public Keyframe[] keys => m_Curve;
 
         /// <summary>Hermite interpolation between keys, clamped outside them.</summary>
         public float Evaluate(float time)

@@ -19,7 +19,7 @@ namespace UnityEngine
         internal static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
         internal static readonly List<InvokeEntry> s_invokes = new List<InvokeEntry>();
         private static readonly List<(float due, bool unscaled, TaskCompletionSource<bool> done)> s_timers = new List<(float, bool, TaskCompletionSource<bool>)>();
-        private static readonly List<(Object obj, float due)> s_destroyQueue = new List<(Object, float)>();
+        private static readonly List<Object> s_destroyQueue = new List<Object>();
         private static readonly MainThreadContext s_context = new MainThreadContext();
         private static int s_suspended;
         private static readonly List<GameObject> s_createdWhileSuspended = new List<GameObject>();
@@ -308,15 +308,15 @@ namespace UnityEngine
 
         // ------------------------------------------------------------ destroy
 
-        internal static void QueueDestroy(Object obj, float delay) => s_destroyQueue.Add((obj, Time.time + delay));
+        internal static void QueueDestroy(Object obj) => s_destroyQueue.Add(obj);
 
         private static void ProcessDestroyQueue()
         {
-            var due = s_destroyQueue.Where(d => Time.time >= d.due).ToList();
-            foreach (var d in due)
+            var queued = s_destroyQueue.ToList();
+            s_destroyQueue.Clear();
+            foreach (var obj in queued)
             {
-                s_destroyQueue.Remove(d);
-                if (!d.obj.m_destroyed) DestroyNow(d.obj);
+                if (!obj.m_destroyed) DestroyNow(obj);
             }
         }
 

@@ -91,16 +91,6 @@ namespace UnityEngine
             foreach (Transform child in go.transform) Collect(child.gameObject, result, includeInactive);
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = m_transform; t != null; t = t.parent)
-            {
-                var c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default;
-        }
-
         internal IEnumerable<GameObject> SelfAndDescendants()
         {
             yield return this;
@@ -125,7 +115,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() => m_gameObject.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => m_gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => m_gameObject.GetComponentInParent<T>();
     }
 
     public class Behaviour : Component

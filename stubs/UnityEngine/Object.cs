@@ -44,12 +44,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)CloneObject(original, null, true, position, rotation);
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            var clone = (T)CloneObject(original, parent, true, position, rotation);
-            return clone;
-        }
-
         private static Object CloneObject(Object original, Transform parent, bool placed, Vector3 position, Quaternion rotation)
         {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
@@ -84,12 +78,10 @@ namespace UnityEngine
 
         // ---------------------------------------------------------------- Destroy
 
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
-
-        public static void Destroy(Object obj, float t)
+        public static void Destroy(Object obj)
         {
             if (IsNull(obj)) return;
-            Engine.QueueDestroy(obj, t);
+            Engine.QueueDestroy(obj);
         }
 
         public static void DestroyImmediate(Object obj)
@@ -172,7 +164,6 @@ namespace UnityEngine
             map[source.transform] = go.transform;
             if (parent != null) go.transform.SetParent(parent, false);
             source.transform.CopyLocalTo(go.transform);
-            pairs.Add((source.transform, go.transform));
             foreach (var comp in source.m_components)
             {
                 if (comp is Transform || comp.m_destroyed) continue;

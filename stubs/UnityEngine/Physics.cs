@@ -62,7 +62,6 @@ namespace UnityEngine
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
         public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
         /// <summary>Half extents in local space of the box the shape is tested as.</summary>
         internal abstract Vector3 LocalHalfExtents { get; }

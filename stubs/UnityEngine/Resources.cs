@@ -267,9 +267,7 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
         public static float GetFloat(string key, float defaultValue = 0f) => Values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
-        public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) => Values.Remove(key);
-        public static void DeleteAll() => Values.Clear();
 
         public static void Save()
         {
@@ -283,16 +281,9 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public string name;
-    }
-
     public static class SceneManager
     {
         /// <summary>Loads the scene the host registered under that name at the end of this frame.</summary>
         public static void LoadScene(string sceneName) => Engine.RequestScene(sceneName);
-
-        public static Scene GetActiveScene() => new Scene { name = Engine.ActiveScene };
     }
 }

@@ -109,7 +109,6 @@ namespace UnityEngine
     public static class Application
     {
         public static int targetFrameRate { get; set; } = -1;
-        public static bool isPlaying => true;
 
         /// <summary>Ends the host's loop.</summary>
         public static void Quit()
