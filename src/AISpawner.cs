@@ -1,8 +1,8 @@
 /*
  * Spawns m_enemyPrefab at this object's position every m_spawnRate seconds, through
  * PhotonNetwork.Instantiate when connected so all clients get it, or a plain local Instantiate
- * offline. The loop starts in Start when active is ticked, or through Activate(true), which stops
- * any running countdown first so two loops never overlap.
+ * offline. The loop starts in Start when active is ticked, or through Activate(true). Activate stops
+ * any running countdown first, so two loops never overlap and Activate(false) ends the spawning.
  */
 using Photon.Pun;
 using System.Collections;
@@ -49,10 +49,10 @@ public class AISpawner : MonoBehaviour
     public void Activate(bool yes)
     {
         active = yes;
+        StopAllCoroutines();
 
         if (active)
         {
-            StopAllCoroutines();
             StartCoroutine(SpawnCountdown());
         }
     }

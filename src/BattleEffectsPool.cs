@@ -122,7 +122,7 @@ public class BattleEffectsPool : MonoBehaviour
         {
             var obj = new GameObject(data.id + "_Pool");
             var container = obj.transform;
-            container.SetParent(m_impactMasterContainer);
+            container.SetParent(m_decalMasterContainer);
 
             var pool = new ObjectPool(data.prefab, container, initialPoolCap: 5);
             m_decalPools.Add(data.id, pool);

@@ -23,7 +23,7 @@ public class CardHand
             if (!HasCards)
                 return -1;
 
-            return cards[Mathf.Clamp(selectedCardIndex, 0, cards.Count)];
+            return cards[Mathf.Clamp(selectedCardIndex, 0, cards.Count - 1)];
         }
     }
 

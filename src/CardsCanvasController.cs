@@ -150,13 +150,13 @@ public class CardsCanvasController : MonoBehaviour
     /// </summary>
     public int SortCardsByEffectType( Card a, Card b )
     {
-        if( a.isWeapon ) return -1;
+        if( a.isWeapon ) return b.isWeapon ? 0 : -1;
         if( b.isWeapon ) return 1;
 
         eCardEffectType aEffect = a.ownerEffectType != eCardEffectType.None ? a.ownerEffectType : a.rivalEffectType;
         eCardEffectType bEffect = b.ownerEffectType != eCardEffectType.None ? b.ownerEffectType : b.rivalEffectType;
 
-        if( aEffect == eCardEffectType.Good ) return -1;
+        if( aEffect == eCardEffectType.Good ) return bEffect == eCardEffectType.Good ? 0 : -1;
         if( bEffect == eCardEffectType.Good ) return 1;
 
         return 0;

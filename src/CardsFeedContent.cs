@@ -2,7 +2,8 @@
  * Queues short effect messages for each side and shows them one at a time. Each message spawns a
  * pooled EffectFeedWidget under that side's container, and the next message follows after
  * m_feedDelay while earlier widgets keep fading on their own for m_feedDuration. m_showing is
- * shared by both sides, so only one chain of messages runs at a time.
+ * shared by both sides, so only one chain of messages runs at a time; when it ends, the messages
+ * that the other side queued meanwhile start.
  */
 using DG.Tweening;
 using System.Collections.Generic;
@@ -64,6 +65,10 @@ public class CardsFeedContent : MonoBehaviour
 
         if (list.Count > 0)
             ShowFeedMessage(label, list);
+        else if (m_ownFeedList.Count > 0)
+            ShowFeedMessage(m_ownContainer, m_ownFeedList);
+        else if (m_rivalFeedList.Count > 0)
+            ShowFeedMessage(m_rivalContainer, m_rivalFeedList);
         else
             m_showing = false;
     }

@@ -124,7 +124,7 @@ public class CardsHandContent : MonoBehaviour
     public async Task DrawCardsCanvas(List<int> cards)
     {
         List<CardWidget> drawCards = new List<CardWidget>();
-        int posIndex = m_handCards.Count - 1;
+        int posIndex = m_handCards.Count;
 
         // All drawn widgets move from the deck list to the hand list before any animation, so the
         // rotations, rest positions and sorting orders below are computed for the final hand size.

@@ -155,7 +155,10 @@ public class Character : MonoBehaviourPun, IPunObservable
             turret = Instantiate(Resources.Load<Turret>("Turret"), position, Quaternion.identity);
         }
 
-        turret.photonView.RPC(nameof(Turret.Init), RpcTarget.All);
+        if (PhotonNetwork.IsConnected)
+            turret.photonView.RPC(nameof(Turret.Init), RpcTarget.All);
+        else
+            turret.Init();
 
         List<Transform> targets = new List<Transform>();
         foreach (Character rv in GameManager.Instance.RivalPlayers)

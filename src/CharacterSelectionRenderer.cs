@@ -68,6 +68,14 @@ public class CharacterSelectionRenderer : MonoBehaviour
     }
 
     /// <summary>
+    /// The texture made in Init belongs to this renderer and goes with it.
+    /// </summary>
+    private void OnDestroy()
+    {
+        Destroy(RenderTexture);
+    }
+
+    /// <summary>
     /// Sets as selected.
     /// </summary>
     public void SetAsSelected()

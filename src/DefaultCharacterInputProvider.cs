@@ -57,6 +57,7 @@ public class DefaultCharacterInputProvider : MonoBehaviour, ICharacterInputProvi
 		Movement = Vector2.zero;
 		Aim = Vector2.zero;
 		Crouch = false;
+		Jump = false;
 		Shoot = false;
 		ShootHold = false;
 		SecondaryShoot = false;

@@ -61,7 +61,7 @@ public class HandFoldController : MonoBehaviour
             float rest = 0;
 
             // it needs to at least two cards
-            if (count > 2)
+            if (count >= 2)
             {
                 // calculate height according to the rest
                 rest = m_selectionCurve.Evaluate((float) index / ((float) count - 1));

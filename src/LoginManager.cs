@@ -64,11 +64,11 @@ public class LoginManager : MonoBehaviourPunCallbacks
 
         if (success)
         {
-            // Whether or not to store the credentials on the disk
+            // Whether or not to remember the email on the disk; the password is never stored
             if (rememberMe)
             {
                 PlayerPrefs.SetString("email", email);
-                PlayerPrefs.SetString("password", password);
+                PlayerPrefs.DeleteKey("password");
                 PlayerPrefs.SetInt("rememberMe", 1);
                 PlayerPrefs.Save();
             }

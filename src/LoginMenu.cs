@@ -36,7 +36,7 @@ public class LoginMenu : MenuBase<LoginMenu>
         m_playAsGuestButton.onClick.AddListener(OnPlayAsGuestButtonClick);
 
         m_emailInput.text = PlayerPrefs.GetString("email", "");
-        m_passwordInput.text = PlayerPrefs.GetString("password", "");
+        m_passwordInput.text = "";
 
         m_rememberMe.isOn = PlayerPrefs.GetInt("rememberMe", 1) == 1;
     }

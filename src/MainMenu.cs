@@ -304,7 +304,7 @@ public class MainMenu : MenuBase<MainMenu>
       await PlayLab.Instance.TryOpenPack(0);
    }
 
-   public async void Reset()
+   public async void ResetUser()
    {
       // The user data fetch is awaited after the reset, so it runs only once the reset has
       // finished.

@@ -133,8 +133,8 @@ public class MenuBase<T> : MonoBehaviour, IMenuStackable where T : MenuBase<T>
         m_showSequence.Play();
 
         // Duration(true) includes loops; with the base's empty sequence it is 0, so the wait is
-        // immediate.
-        await new WaitForSeconds(m_showSequence.Duration(true));
+        // immediate. The wait is in real time, like the sequence.
+        await new WaitForSecondsRealtime(m_showSequence.Duration(true));
 
         m_parent.interactable = true;
         m_parent.blocksRaycasts = true;
@@ -167,7 +167,7 @@ public class MenuBase<T> : MonoBehaviour, IMenuStackable where T : MenuBase<T>
         m_showSequence.Append(HideInternal());
         m_showSequence.Play();
 
-        await new WaitForSeconds(m_showSequence.Duration(true));
+        await new WaitForSecondsRealtime(m_showSequence.Duration(true));
 
         m_parent.gameObject.SetActive(false);
         m_parent.interactable = false;

@@ -164,9 +164,9 @@ public class PlayLab : Singleton<PlayLab> {
 
     /// <summary>
     /// Replaces UserSaveModel.Instance with the server's data of the logged-in user. When the call
-    /// fails, the model is left as it is (an empty one is made if there was none).
+    /// fails, it returns false and the model is left as it is (an empty one is made if there was none).
     /// </summary>
-    public async Task TryGetUserData() {
+    public async Task<bool> TryGetUserData() {
         UserDataAnswer answer = null;
         if(RequireSession()) {
             answer = await Post<UserDataAnswer>("user_data", new Request());
@@ -180,6 +180,7 @@ public class PlayLab : Singleton<PlayLab> {
         } else if(UserSaveModel.Instance == null) {
             UserSaveModel.Instance = Complete(new UserSaveModel());
         }
+        return answer != null;
     }
 
     public async Task TryChangeNick(string nickname) {

@@ -101,13 +101,17 @@ public class PrivateLobbyPopup : PopupBase<PrivateLobbyPopup>, IRoomEventsListen
    {
       await Show();
       
-      // Polls every 0.5 s after the show animation until a password has been accepted.
+      // Polls every 0.5 s after the show animation until a password has been accepted, or ends
+      // without joining once the popup has been closed instead.
       await new WaitForSeconds(ANIMATION_SECONDS + 0.2f);
 
-      while (!m_passwordAccepted)
+      while (!m_passwordAccepted && IsVisible)
       {
          await new WaitForSeconds(0.5f);
       }
+
+      if (!m_passwordAccepted)
+         return;
       
       // allowSpectator is only ever set to false on validation, so this always joins in player
       // mode.

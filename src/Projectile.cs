@@ -39,8 +39,8 @@ public class Projectile : MonoBehaviour {
         // moves 2 units, so range 100 ends after 50 frames.
         var distance = m_speed * 2.0f * Time.deltaTime;
         m_distance += distance;
-        // The direction is recomputed from the current position toward the aim point every frame.
-        var destinyPosition = m_transform.position + (m_pointToLook - m_transform.position).normalized * distance;
+        // The round keeps the direction it was fired in, from the fire position toward the aim point.
+        var destinyPosition = m_transform.position + m_direction * distance;
         m_rb.MovePosition(destinyPosition);
         if(m_distance >= m_range) {
             DestroyProjectile();

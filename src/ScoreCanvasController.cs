@@ -1,9 +1,9 @@
 /*
  * Drives the round-score display: each scored round plays one skull animation that pops up near
  * the bottom, glows, flies to the scoring side's widget and then hands off to that widget's own
- * icon tween, all in one sequence. Only one score sequence runs at a time; a new score kills the
- * old one and resets the skull first. A separate coroutine counts a round timer down on a label
- * and hides the label when it runs out.
+ * icon tween, all in one sequence. Only one score sequence runs at a time; a new score completes
+ * the old one, so its widget shows its score, and resets the skull first. A separate coroutine
+ * counts a round timer down on a label and hides the label when it runs out.
  */
 using DG.Tweening;
 using System.Collections;
@@ -24,7 +24,7 @@ public class ScoreCanvasController : MonoBehaviour
     [SerializeField] private RectTransform m_skullPointRect;
 
     /// <summary>
-    /// Kept so that a new score can kill a still-running animation before the next one is built.
+    /// Kept so that a new score can complete a still-running animation before the next one is built.
     /// </summary>
     private Sequence m_scoreSequence;
     #endregion
@@ -79,6 +79,7 @@ public class ScoreCanvasController : MonoBehaviour
     
     private void AddScoreInternal(ScoreWidget widget, int amount)
     {
+        m_scoreSequence?.Complete(true);
         m_scoreSequence?.Kill();
 
         m_scoreSequence = DOTween.Sequence();

@@ -1,7 +1,7 @@
 /*
- * Shakes this transform by snapping it to a random offset of length force, tilted backward along
- * -z, then tweening it back to the position recorded at Start over 0.3 seconds. A new impact kills
- * any running shake first, so offsets never stack.
+ * Shakes this transform by snapping it to a random offset of length force from the position
+ * recorded at Start, tilted backward along -z, then tweening it back to that position over 0.3
+ * seconds. A new impact kills any running shake first, so offsets never stack.
  */
 using DG.Tweening;
 using UnityEngine;
@@ -30,7 +30,7 @@ public class ScreenShaker : MonoBehaviour
 		m_sequence?.Kill();
 
 		m_sequence = DOTween.Sequence();
-		m_sequence.AppendCallback(() => transform.localPosition = pos);
+		m_sequence.AppendCallback(() => transform.localPosition = center + pos);
 		m_sequence.Append(transform.DOLocalMove(center, 0.30f));
 		m_sequence.Play();
 	}

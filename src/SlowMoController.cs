@@ -48,7 +48,7 @@ public class SlowMoController
         {
             ChangeTimeScale(timeScale, duration, () => finished = true);
             while (!finished)
-                await new WaitForSeconds(0.1f);
+                await new WaitForSecondsRealtime(0.1f);
         }
         else
         {
@@ -58,13 +58,14 @@ public class SlowMoController
 
     public void ChangeTimeScale(float timeScale, float duration, Action onComplete)
     {
-        m_timeScaleSequence?.Kill();
+        m_timeScaleSequence?.Kill(true);
         m_timeLock = 2;
 
         if (duration <= 0.0f)
         {
             Time.timeScale = timeScale;
             onComplete?.Invoke();
+            m_timeLock = 0;
             return;
         }
 

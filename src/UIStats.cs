@@ -89,7 +89,10 @@ public class RivalData
             return;
 
         if (PhotonNetwork.PlayerListOthers.Length <= index)
+        {
             Debug.LogError($"#Network# tried to read RivalData with index {index} but there are only {PhotonNetwork.PlayerListOthers.Length} rivals");
+            return;
+        }
 
         var properties = PhotonNetwork.PlayerListOthers[index].CustomProperties;
 

@@ -192,6 +192,7 @@ namespace GunGodz.Tests
             Assert.True(((GameObject)MainMenu.Instance.Get("m_levelTab")).activeSelf);
             Assert.Contains("Ace", Labels());
             Assert.Equal(email, PlayerPrefs.GetString("email"));
+            Assert.Equal("", PlayerPrefs.GetString("password", ""));
             Done(PlayLab.Instance.TryGetUserData());
             Assert.Equal("Ace", User.Instance.Nickname);
         }
@@ -227,6 +228,9 @@ namespace GunGodz.Tests
             PlayerPrefs.SetString("password", "secret1");
             Start(newPrefs: false);
             Click("LoginButton");
+            // The email is remembered; a password stored by an older version is not read back.
+            Assert.Equal("", ((TMPro.TMP_InputField)LoginMenu.Instance.Get("m_passwordInput")).text);
+            Type("m_passwordInput", "secret1");
             Click("m_loginButton");
             Assert.True(Wait(() => Top == (object)MainMenu.Instance && PhotonNetwork.NetworkClientState == Photon.Realtime.ClientState.ConnectedToMasterServer));
 
@@ -239,6 +243,20 @@ namespace GunGodz.Tests
             Assert.Contains("Dobberman", labels);
             Assert.True(UIInput.Find("MainMenu/m_parent/m_renderer/m_characterVisuals/DOBBERMAN").activeSelf);
             Assert.False(UIInput.Find("MainMenu/m_parent/m_renderer/m_characterVisuals/HUSKY").activeSelf);
+        }
+
+        [Fact]
+        public void PrivatePlayClosedOnThePasswordPanelEndsThePromptWithoutJoining()
+        {
+            Start(nickname: "Rex");
+            GuestToMainMenu();
+            var prompt = PrivateLobbyPopup.Instance.PromptForPassword();
+            Engine.Run(1f);
+            Input.Tap(KeyCode.Escape);
+            Engine.Run(1.5f);
+            Assert.False(PrivateLobbyPopup.Instance.IsVisible);
+            Assert.True(prompt.IsCompleted);
+            Assert.False(RoomManager.Instance.InRoom);
         }
 
         [Fact]
@@ -384,7 +402,7 @@ namespace GunGodz.Tests
                 }
                 Assert.True(Wait(Saved), PlayLab.Instance.ErrorMessage + " " + JsonUtility.ToJson(UserSaveModel.Instance.private_data));
 
-                MainMenu.Instance.Reset();
+                MainMenu.Instance.ResetUser();
                 Assert.True(Wait(() => UserSaveModel.Instance.private_data.exp == 0 && UserSaveModel.Instance.private_data.packs.Length == 1));
                 MainMenu.Instance.Login();
                 Assert.True(Wait(() => log.Contains("TryLogin False")));

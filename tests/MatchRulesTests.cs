@@ -93,6 +93,12 @@ namespace GunGodz.Tests
             Assert.Equal(5, hand.SelectedCard);
             hand.RemoveCard(5);
             Assert.Equal(-1, hand.SelectedCard);
+
+            // Scrolled while empty, the cursor still stops at the card drawn next.
+            var fresh = new CardHand();
+            fresh.ScrollRight();
+            fresh.AddCards(new() { 9 });
+            Assert.Equal(9, fresh.SelectedCard);
         }
 
         [Fact]
@@ -235,6 +241,78 @@ namespace GunGodz.Tests
             Assert.Equal(losses + 1, User.Instance.stats.lifetimeLoses);
             Assert.Equal("Defeat", ((TMPro.TMP_Text)UIBattleController.Instance.Get("m_victoryOutput")).text);
             NoErrors();
+        }
+
+        [Fact]
+        public void ScoresAndFeedMessagesThatComeTogetherEachReachTheirSide()
+        {
+            Match(start: false);
+            var score = UIBattleController.Instance.Score;
+            var own = (ScoreWidget)score.Get("m_ownScore");
+            score.AddLocalRound(1);
+            Engine.Run(1f);
+            score.AddRivalRound(1); // before the own skull reached its widget
+            Engine.Run(3f);
+            Assert.Same(((Sprite[])own.Get("m_scoreSprites"))[1], ((UnityEngine.UI.Image)own.Get("m_scoreIcon")).sprite);
+
+            var feed = (CardsFeedContent)UIBattleController.Instance.Cards.Get("m_feedContent");
+            feed.AddFeedMessage("Poisoned", true);
+            feed.AddFeedMessage("Healed", false); // while the own one shows
+            Engine.Run(0.5f);
+            var rival = ((Transform)feed.Get("m_rivalContainer")).GetComponentsInChildren<EffectFeedWidget>();
+            Assert.Equal("Healed", ((TMPro.TMP_Text)Assert.Single(rival).Get("m_label")).text);
+            NoErrors();
+        }
+
+        [Fact]
+        public void TimeScaleChangesEndAtZeroOrWhenReplacedAndThenAllowBulletTime()
+        {
+            TestWorld.Fresh();
+            var slowMo = SlowMoController.Instance;
+            var stop = slowMo.ChangeTimeScale(0f, 0.2f);
+            Engine.Run(0.5f);
+            Assert.True(stop.IsCompleted);
+            Assert.Equal(0f, Time.timeScale);
+
+            var first = slowMo.ChangeTimeScale(0.5f, 1f);
+            Engine.Run(0.2f);
+            var second = slowMo.ChangeTimeScale(1f, 0.2f);
+            Engine.Run(0.5f);
+            Assert.True(first.IsCompleted && second.IsCompleted);
+
+            slowMo.ChangeTimeScale(1f, 0f, null);
+            slowMo.BulletTime(1f);
+            Assert.True(slowMo.InBulletTime);
+            Engine.Run(1.1f);
+            Assert.False(slowMo.InBulletTime);
+            Assert.Equal(1f, Time.timeScale);
+        }
+
+        [Fact]
+        public void ARoundAimedShortOfItsRangeFliesOnAlongItsLine()
+        {
+            TestWorld.Fresh();
+            Projectile round = null;
+            Engine.Build(() => round = new GameObject("Round").AddComponent<Rigidbody>().gameObject.AddComponent<Projectile>());
+            round.Fire(new Vector3(0f, 0f, 1f), 10f, 20f, 5f); // 10 units a second
+            Engine.Run(1f);
+            Assert.Equal(10f, round.transform.position.z, 0);
+        }
+
+        [Fact]
+        public void AShakeStartsAroundTheRecordedPositionAndReturnsToIt()
+        {
+            TestWorld.Fresh();
+            ScreenShaker shaker = null;
+            Engine.Build(() => shaker = new GameObject("Camera").AddComponent<ScreenShaker>());
+            var center = new Vector3(0f, 5f, 0f);
+            shaker.transform.localPosition = center;
+            Engine.Tick(1f / 60f);
+            shaker.AddShakeImpact(1f);
+            Engine.Tick(1f / 60f);
+            Assert.InRange(Vector3.Distance(center, shaker.transform.localPosition), 0.1f, 1.01f);
+            Engine.Run(0.5f);
+            Assert.Equal(center, shaker.transform.localPosition);
         }
 
         [Fact]

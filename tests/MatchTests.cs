@@ -371,7 +371,7 @@ namespace GunGodz.Tests
             Assert.Equal(60f, spectator.transform.eulerAngles.y, 0);
         }
 
-        /// <summary>Job 23: an active AI spawner brings an AICharacter every interval; an inactive one none.</summary>
+        /// <summary>Job 23: an active AI spawner brings an AICharacter every interval; an inactive one none, also once turned off.</summary>
         [Fact]
         public void AISpawnerSpawnsAnAICharacterEachInterval()
         {
@@ -388,6 +388,9 @@ namespace GunGodz.Tests
             var bots = UnityEngine.Object.FindObjectsOfType<AICharacter>();
             Assert.Equal(2, bots.Length);
             Assert.All(bots, bot => Assert.Equal(spawner.transform.position.x, bot.transform.position.x));
+            spawner.Activate(false);
+            Engine.Run(12f);
+            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<AICharacter>().Length);
             Assert.Empty(Engine.Errors);
         }
 

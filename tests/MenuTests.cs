@@ -52,6 +52,24 @@ namespace GunGodz.Tests
         }
 
         [Fact]
+        public void PopupOpensAndClosesWhileGameTimeIsStopped()
+        {
+            var popup = BuildPopup();
+            var parent = (CanvasGroup)popup.Get("m_parent");
+            Time.timeScale = 0f;
+
+            var show = popup.Show();
+            Engine.Run(1f);
+            Assert.True(show.IsCompleted);
+            Assert.True(popup.IsInteractable);
+            var hide = popup.Hide();
+            Engine.Run(1f);
+            Assert.True(hide.IsCompleted);
+            Assert.False(popup.IsVisible);
+            Assert.False(parent.gameObject.activeSelf);
+        }
+
+        [Fact]
         public void OnlyTheTopMenuLeavesTheStack()
         {
             var popup = BuildPopup();

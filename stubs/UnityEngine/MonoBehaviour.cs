@@ -63,6 +63,14 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { m_seconds = seconds; }
     }
 
+    /// <summary>Waits seconds of real time, whatever Time.timeScale is (awaited through AsyncAwaitUtil).</summary>
+    public class WaitForSecondsRealtime
+    {
+        internal readonly float m_seconds;
+
+        public WaitForSecondsRealtime(float time) { m_seconds = time; }
+    }
+
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour m_owner;

@@ -13,11 +13,11 @@ namespace GunGodz.SaveLoad
         public async Task<bool> Load()
         {
             try {
-                await PlayLab.Instance.TryGetUserData();
+                return await PlayLab.Instance.TryGetUserData();
             } catch (Exception e) {
                 Debug.Log($"ERRORORORRORO {e}");
             }
-            return true;
+            return false;
         }
 
         public async Task<bool> Save()
