@@ -207,12 +207,7 @@ namespace DG.Tweening
         public static float Duration(this Tween t, bool includeLoops = true) => t.m_duration;
 
         /// <summary>Jumps the tween to its end, firing its callbacks, and kills it.</summary>
-        public static void Complete(this Tween t, bool withCallbacks)
-        {
-            if (t == null || t.m_killed) return;
-            t.Goto(t.m_duration);
-            t.m_killed = true;
-        }
+        public static void Complete(this Tween t, bool withCallbacks) => t.Kill(true);
 
         public static void Kill(this Tween t, bool complete = false)
         {
