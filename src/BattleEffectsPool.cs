@@ -60,9 +60,7 @@ public class BattleEffectsPool : MonoBehaviour
     public BulletTrail SpawnTrail(Vector3 position)
     {
         var obj = m_trailPool.Spawn(position, Quaternion.identity);
-        BulletTrail trail = obj.GetComponent<BulletTrail>();
-
-        return trail;
+        return obj.GetComponent<BulletTrail>();
     }
 
     public Impact SpawnImpact(string impactId, Vector3 position, Vector3 normal)
@@ -74,10 +72,10 @@ public class BattleEffectsPool : MonoBehaviour
         Quaternion rotation = Quaternion.LookRotation(normal, UnityEngine.Random.insideUnitSphere.normalized);
         
         var obj = pool.Spawn(position, rotation);
-        Impact eff = obj.GetComponent<Impact>();
-        eff.Init();
+        Impact impact = obj.GetComponent<Impact>();
+        impact.Init();
 
-        return eff;
+        return impact;
     }
 
     public Decal SpawnDecal(string impactId, Vector3 position, Vector3 normal)
@@ -89,10 +87,10 @@ public class BattleEffectsPool : MonoBehaviour
         Quaternion rotation = Quaternion.LookRotation(normal, UnityEngine.Random.insideUnitSphere.normalized);
         
         var obj = pool.Spawn(position, rotation);
-        Decal eff = obj.GetComponent<Decal>();
-        eff.Init();
+        Decal decal = obj.GetComponent<Decal>();
+        decal.Init();
 
-        return eff;
+        return decal;
     }
 
     // Despawns the effect into it's associated pool.

@@ -7,10 +7,10 @@ public class CardEffect_SpeedDown : ICardEffect
         const float Multiplier = 0.625f;
         const float BuffValue = 1f;
 
-        foreach(Character rv in GameManager.Instance.RivalPlayers)
+        foreach(Character rival in GameManager.Instance.RivalPlayers)
         {
-            rv.photonView.RPC(BuffConstants.APPLY_BUFF_METHOD, Photon.Pun.RpcTarget.All, BuffConstants.SPEED, Multiplier, (int)Buff.eType.Multiplier);
-            rv.photonView.RPC(BuffConstants.APPLY_BUFF_METHOD, Photon.Pun.RpcTarget.All, BuffConstants.SPEED_DOWN, BuffValue, (int)Buff.eType.Override);
+            rival.photonView.RPC(BuffConstants.APPLY_BUFF_METHOD, Photon.Pun.RpcTarget.All, BuffConstants.SPEED, Multiplier, (int)Buff.eType.Multiplier);
+            rival.photonView.RPC(BuffConstants.APPLY_BUFF_METHOD, Photon.Pun.RpcTarget.All, BuffConstants.SPEED_DOWN, BuffValue, (int)Buff.eType.Override);
         }
     }
 }

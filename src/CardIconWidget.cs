@@ -134,9 +134,7 @@ public class CardIconWidget : MonoBehaviour
         // 0 appears only after the clamp.
         var roundedTime = Mathf.CeilToInt(m_timer);
 
-        var timer = string.Format(SECONDS_FORMAT, roundedTime);
-
-        m_timerLabel.text = timer;
+        m_timerLabel.text = string.Format(SECONDS_FORMAT, roundedTime);
     }
     #endregion
 }

@@ -57,8 +57,7 @@ public class CardsMenu : MenuBase<CardsMenu>
         
         await Hide();
 
-        MainMenu menu = MainMenu.Instance;
-        await menu.Show();
+        await MainMenu.Instance.Show();
     }
 
     protected void RefreshCards()

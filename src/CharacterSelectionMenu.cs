@@ -219,18 +219,18 @@ public class CharacterSelectionMenu : MenuBase<CharacterSelectionMenu>
     {
         Sequence sequence = DOTween.Sequence();
 
-        float idx = 0f;
+        float delay = 0f;
 
         foreach (CharacterSelectionWidget widget in m_widgets.Values)
         {
             // Each widget starts 0.1 s after the one before and moves for 0.2 s. With three
             // widgets they start at 0.1, 0.2 and 0.3; the button then starts at 0.4 and ends at
             // 0.6.
-            sequence.Insert(idx + 0.1f, widget.Show(0.2f));
-            idx += 0.1f;
+            sequence.Insert(delay + 0.1f, widget.Show(0.2f));
+            delay += 0.1f;
         }
 
-        sequence.Insert(idx + 0.1f,
+        sequence.Insert(delay + 0.1f,
             m_buttonRect.DOAnchorPosX(m_inPosX, 0.2f).SetEase(Ease.OutBack, 1.15f));
 
         return sequence;
@@ -248,7 +248,7 @@ public class CharacterSelectionMenu : MenuBase<CharacterSelectionMenu>
         // 0.2 and so on, so the first widget overlaps the last 0.1 s of the button.
         sequence.Append(m_buttonRect.DOAnchorPosX(m_outPosX, 0.2f).SetEase(Ease.InBack, 1.15f));
 
-        float idx = 0f;
+        float delay = 0f;
 
         int count = 0;
 
@@ -256,9 +256,9 @@ public class CharacterSelectionMenu : MenuBase<CharacterSelectionMenu>
         {
             // The alternation matches CreateWidget: even positions leave toward -m_outPosY and odd
             // ones toward +m_outPosY.
-            bool fromAbove = count % 2 == 0;
-            sequence.Insert(idx + 0.1f, widget.Hide(!fromAbove, 0.2f));
-            idx += 0.1f;
+            bool isEven = count % 2 == 0;
+            sequence.Insert(delay + 0.1f, widget.Hide(!isEven, 0.2f));
+            delay += 0.1f;
             count++;
         }
 
@@ -285,8 +285,8 @@ public class CharacterSelectionMenu : MenuBase<CharacterSelectionMenu>
 
         foreach (CharacterSelectionWidget widget in m_widgets.Values)
         {
-            bool fromAbove = count % 2 == 0;
-            widget.HideInstantly(!fromAbove);
+            bool isEven = count % 2 == 0;
+            widget.HideInstantly(!isEven);
             count++;
         }
     }

@@ -67,8 +67,8 @@ public class CharacterWeaponController : CharacterSubmodule
     public eWeaponGrip CurrentGrip => PrimaryWeapon.IsActive ? PrimaryWeapon.CurrentGrip : eWeaponGrip.OneHand;
     public bool Akimbo { get; private set; }
     // The properties below check if the owner calls them to provide real values with client predicion.
-    public bool ScopeOn => !(m_character.IsOwner && PrimaryWeapon.IsActive) ? m_scopeOn : PrimaryWeapon.ScopeOn;
-    public bool Reloading => !(m_character.IsOwner && PrimaryWeapon.IsActive) ? m_reloading : PrimaryWeapon.Reloading;
+    public bool ScopeOn => m_character.IsOwner && PrimaryWeapon.IsActive ? PrimaryWeapon.ScopeOn : m_scopeOn;
+    public bool Reloading => m_character.IsOwner && PrimaryWeapon.IsActive ? PrimaryWeapon.Reloading : m_reloading;
     #region INHERITED
     protected override void InitInternal()
     {
@@ -221,8 +221,8 @@ public class CharacterWeaponController : CharacterSubmodule
     public void SpawnBulletTrail(bool isPrimary, Vector3 endPoint, Vector3 normal, eImpactState impactState, string tag)
     {
         // The trail starts at the muzzle of whichever gun fired.
-        Vector3 over = isPrimary ? PrimaryWeapon.View.BulletPoint : SecondaryWeapon.View.BulletPoint;
-        var trail = BattleEffectsPool.Instance.SpawnTrail(over);
+        Vector3 trailStart = isPrimary ? PrimaryWeapon.View.BulletPoint : SecondaryWeapon.View.BulletPoint;
+        var trail = BattleEffectsPool.Instance.SpawnTrail(trailStart);
         // The impact and decal spawn only when the trail reaches its end point, through the
         // completion callback.
         trail.Fire(endPoint, () => 

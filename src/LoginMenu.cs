@@ -45,8 +45,7 @@ public class LoginMenu : MenuBase<LoginMenu>
     {
         await Hide();
 
-        RegisterMenu menu = RegisterMenu.Instance;
-        await menu.Show();
+        await RegisterMenu.Instance.Show();
     }
 
     private async void OnPlayAsGuestButtonClick()
@@ -61,8 +60,7 @@ public class LoginMenu : MenuBase<LoginMenu>
         BackgroundController.Instance.Hide();
         await Hide();
 
-        MainMenu menu = MainMenu.Instance;
-        await menu.Show();
+        await MainMenu.Instance.Show();
     }
 
     private void OnLoginButtonClick()

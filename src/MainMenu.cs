@@ -354,56 +354,28 @@ public class MainMenu : MenuBase<MainMenu>
       RefreshData();
    }
    
-   protected override DG.Tweening.Tween ShowInternal()
+   protected override Tween ShowInternal()
    {
-      DG.Tweening.Sequence sequence = DG.Tweening.DOTween.Sequence();
+      Sequence sequence = DOTween.Sequence();
       
       // The right background and left panel slide in together over 0.3 s with an OutBack overshoot
       // of 1.15; the right content is inserted at 0.15 s, so the whole sequence lasts 0.45 s.
-      sequence.Append(DG.Tweening.TweenSettingsExtensions.SetEase(
-         DG.Tweening.DOTweenModuleUI.DOAnchorPosX(m_rightBackgroundContent, RightInPosX, 0.3f),
-         DG.Tweening.Ease.OutBack,
-         1.15f
-      ));
-      
-      sequence.Join(DG.Tweening.TweenSettingsExtensions.SetEase(
-         DG.Tweening.DOTweenModuleUI.DOAnchorPosX(m_leftContent, LeftInPosX, 0.3f),
-         DG.Tweening.Ease.OutBack,
-         1.15f
-      ));
-      
-      sequence.Insert(0.15f,  DG.Tweening.TweenSettingsExtensions.SetEase(
-         DG.Tweening.DOTweenModuleUI.DOAnchorPosX(
-            m_rightContent, RightInPosX, 0.3f),
-         DG.Tweening.Ease.OutBack,
-         1.15f
-      ));
+      sequence.Append(m_rightBackgroundContent.DOAnchorPosX(RightInPosX, 0.3f).SetEase(Ease.OutBack, 1.15f));
+      sequence.Join(m_leftContent.DOAnchorPosX(LeftInPosX, 0.3f).SetEase(Ease.OutBack, 1.15f));
+      sequence.Insert(0.15f, m_rightContent.DOAnchorPosX(RightInPosX, 0.3f).SetEase(Ease.OutBack, 1.15f));
 
       return sequence;
    }
    
-   protected override DG.Tweening.Tween HideInternal()
+   protected override Tween HideInternal()
    {
-      DG.Tweening.Sequence sequence = DG.Tweening.DOTween.Sequence();
+      Sequence sequence = DOTween.Sequence();
       
       // Mirrors ShowInternal with InBack easing, moving the panels to their off-screen positions
       // with the same 0.15 s offset.
-      sequence.Append(DG.Tweening.TweenSettingsExtensions.SetEase(DG.Tweening.DOTweenModuleUI.DOAnchorPosX(
-            m_rightBackgroundContent, RightOutPosX, 0.3f),
-         DG.Tweening.Ease.InBack,
-         1.15f
-      ));
-      sequence.Join(DG.Tweening.TweenSettingsExtensions.SetEase(DG.Tweening.DOTweenModuleUI.DOAnchorPosX(
-            m_leftContent, LeftOutPosX, 0.3f),
-         DG.Tweening.Ease.InBack,
-         1.15f
-      ));
-      
-      sequence.Insert(0.15f, DG.Tweening.TweenSettingsExtensions.SetEase(DG.Tweening.DOTweenModuleUI.DOAnchorPosX(
-            m_rightContent, RightOutPosX, 0.3f),
-         DG.Tweening.Ease.InBack,
-         1.15f
-      ));
+      sequence.Append(m_rightBackgroundContent.DOAnchorPosX(RightOutPosX, 0.3f).SetEase(Ease.InBack, 1.15f));
+      sequence.Join(m_leftContent.DOAnchorPosX(LeftOutPosX, 0.3f).SetEase(Ease.InBack, 1.15f));
+      sequence.Insert(0.15f, m_rightContent.DOAnchorPosX(RightOutPosX, 0.3f).SetEase(Ease.InBack, 1.15f));
 
       return sequence;
    }

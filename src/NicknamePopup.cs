@@ -42,7 +42,7 @@ public class NicknamePopup : PopupBase<NicknamePopup>
 
       // Waits for the show animation plus 0.1 s before polling, then checks every 0.2 s until the
       // popup is no longer visible.
-      await new WaitForSeconds(PopupBase<LobbyPopup>.ANIMATION_SECONDS + 0.1f);
+      await new WaitForSeconds(ANIMATION_SECONDS + 0.1f);
          
       while (IsVisible)
       {

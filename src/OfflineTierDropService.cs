@@ -40,11 +40,11 @@ public class OfflineTierDropService : ITierDropService
     protected eCardTier GetRandomTier(Dictionary<eCardTier, float> probabilities)
     {
         float auxRandomPercentage = Random.value;
-        eCardTier dropppedTier = eCardTier.Common;
+        eCardTier droppedTier = eCardTier.Common;
         
         foreach (var pair in probabilities)
         {
-            dropppedTier = pair.Key;
+            droppedTier = pair.Key;
 
             // The first tier whose cumulative value exceeds the roll wins: with 0.6, 0.9 and 1.0,
             // a roll of 0.75 picks the second tier. A roll past every value keeps the last tier,
@@ -54,7 +54,7 @@ public class OfflineTierDropService : ITierDropService
             }
         }
 
-        return dropppedTier;
+        return droppedTier;
     }
 
     protected Dictionary<eCardTier,float> GetTierProbabilities(Gacha gacha)
@@ -71,7 +71,7 @@ public class OfflineTierDropService : ITierDropService
         {
             // Weights 6, 3 and 1 give running totals of 0.6, 0.9 and 1.0; a tier listed twice
             // makes Add throw.
-            accu += (float) pair.value / (float) totalSum;
+            accu += (float) pair.value / totalSum;
             probabilities.Add(pair.tier, accu);
         }
 

@@ -312,15 +312,15 @@ public class PlayLab : Singleton<PlayLab> {
         if(model.private_data == null) {
             model.private_data = new UserSaveModel.PrivateData();
         }
-        var p = model.private_data;
-        if(p.cards == null) {
-            p.cards = new UserSaveModel.PrivateData.Card[0];
+        var privateData = model.private_data;
+        if(privateData.cards == null) {
+            privateData.cards = new UserSaveModel.PrivateData.Card[0];
         }
-        if(p.decks == null) {
-            p.decks = new UserSaveModel.PrivateData.Deck[0];
+        if(privateData.decks == null) {
+            privateData.decks = new UserSaveModel.PrivateData.Deck[0];
         }
-        if(p.packs == null) {
-            p.packs = new int[0];
+        if(privateData.packs == null) {
+            privateData.packs = new int[0];
         }
         return model;
     }

@@ -158,15 +158,15 @@ public class RegisterMenu : MenuBase<RegisterMenu>
     /// </summary>
     private bool DoPasswordsMatch()
     {
-        string str = "";
+        string referencePassword = "";
 
         for(int i = 0; i < m_passwordInputs.Length; i++)
         {
-            if(string.IsNullOrEmpty(str))
+            if(string.IsNullOrEmpty(referencePassword))
             {
-                str = m_passwordInputs[i].text;
+                referencePassword = m_passwordInputs[i].text;
             }
-            else if(str != m_passwordInputs[i].text)
+            else if(referencePassword != m_passwordInputs[i].text)
             {
                 return false;
             }

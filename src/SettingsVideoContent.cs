@@ -36,7 +36,7 @@ public class SettingsVideoContent : MonoBehaviour, ISettingsContent
         // currentIndex stays 0, the first listed resolution, when the current screen size matches
         // no entry.
         var currentIndex = 0;
-        var count = 0;
+        var index = 0;
         // Screen.resolutions can list the same width and height more than once, for example at
         // different refresh rates. Each one becomes its own entry, and the last match for the
         // current screen size sets currentIndex.
@@ -47,9 +47,9 @@ public class SettingsVideoContent : MonoBehaviour, ISettingsContent
             m_resolutions.Add(item);
 
             if (Screen.width == item.width && Screen.height == item.height)
-                currentIndex = count;
+                currentIndex = index;
 
-            count++;
+            index++;
         }
 
         m_resolutionsDropdown.onValueChanged.RemoveAllListeners();
