@@ -80,13 +80,13 @@ public class AudioManager : MonoBehaviour
 
     private static void ClearNullListeners()
     {
-        List<AudioListener> tmp = new List<AudioListener>();
+        List<AudioListener> liveListeners = new List<AudioListener>();
 
         foreach (var l in m_listeners)
             if (l != null)
-                tmp.Add(l);
+                liveListeners.Add(l);
 
-        m_listeners = new List<AudioListener>(tmp);
+        m_listeners = liveListeners;
     }
 
     private void RefreshDefaultListener()
@@ -266,8 +266,7 @@ public class AudioManager : MonoBehaviour
 
     public void SetVolume(string name, float value)
     {
-        float actualValue = ConvertToVolume(value);
-        m_mixer.SetFloat(name, actualValue);
+        m_mixer.SetFloat(name, ConvertToVolume(value));
     }
 
     private float ConvertToVolume(float value)

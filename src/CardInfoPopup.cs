@@ -39,9 +39,7 @@ public class CardInfoPopup : PopupBase<CardInfoPopup>
         m_cardImage.sprite = card.cardImage;
         m_descriptionLabel.text = card.Description;
 
-        bool equipped = true;
-
-        SetAsEquipped(equipped);
+        SetAsEquipped(true);
     }
 
     protected void SetAsEquipped(bool equipped)

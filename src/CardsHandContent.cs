@@ -150,10 +150,10 @@ public class CardsHandContent : MonoBehaviour
 
         // Cards animate one by one, with a wait of 0.15 seconds before each and the fold re-angled
         // after each, so the returned Task completes only after the last StartDraw finishes.
-        var delayOner = new WaitForSeconds(0.15f);
+        var drawDelay = new WaitForSeconds(0.15f);
         foreach (var card in drawCards)
         {
-            await delayOner;
+            await drawDelay;
 
             await card.StartDraw();
 

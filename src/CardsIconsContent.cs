@@ -137,9 +137,7 @@ public class CardsIconsContent : MonoBehaviour
     /// </summary>
     protected void OnTimerFinished(CardIconWidget widget)
     {
-        bool contains = m_activeIcons.Contains(widget);
-
-        if (contains)
+        if (m_activeIcons.Contains(widget))
             m_cardsToRemove.Add(widget);
         else if (m_activeWeaponIcons.Contains(widget))
             m_weaponsToRemove.Add(widget);

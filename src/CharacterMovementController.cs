@@ -367,8 +367,8 @@ public class CharacterMovementController : CharacterSubmodule
         m_camRig.localPosition = camPos;
 
         // Base radius 0.35, doubled to 0.7 under TITAN.
-        float radiusExpanse = 0.35f * (m_character.Buffs.IsBuffActive("TITAN") ? 2f : 1f);
-        m_controller.radius = Mathf.SmoothDamp(m_controller.radius, radiusExpanse, ref m_controllerWidthVelocity, 0.15f);
+        float targetRadius = 0.35f * (m_character.Buffs.IsBuffActive("TITAN") ? 2f : 1f);
+        m_controller.radius = Mathf.SmoothDamp(m_controller.radius, targetRadius, ref m_controllerWidthVelocity, 0.15f);
     }
 
     /// <summary>
@@ -377,15 +377,13 @@ public class CharacterMovementController : CharacterSubmodule
     private void ResetScale()
     {
         m_controller.height = CurrentHeight;
-        Vector3 center = new Vector3(0, (CurrentHeight / 2), 0);
-        m_controller.center = center;
+        m_controller.center = new Vector3(0, (CurrentHeight / 2), 0);
 
         Vector3 camPos = m_camRig.localPosition;
         camPos.y = CurrentHeight - m_camHeightDiff;
         m_camRig.localPosition = camPos;
 
-        float radiusExpanse = 0.35f * (m_character.Buffs.IsBuffActive("TITAN") ? 2f : 1f);
-        m_controller.radius = radiusExpanse;
+        m_controller.radius = 0.35f * (m_character.Buffs.IsBuffActive("TITAN") ? 2f : 1f);
     }
 
     /// <summary>
@@ -436,22 +434,22 @@ public class CharacterMovementController : CharacterSubmodule
         // A default of 1 leaves speed unchanged when the buff is absent.
         float speedBuff = m_character.Buffs.GetCurrentBuff("SPEED", 1f);
         float drinkBuff = m_character.Buffs.GetCurrentBuff("ENERGY_DRINK", 1f);
-        float defaultMovespeed = (m_crouching ? m_crouchSpeed : m_speed) * speedBuff * drinkBuff;
+        float moveSpeed = (m_crouching ? m_crouchSpeed : m_speed) * speedBuff * drinkBuff;
 
         // Speed 5 with a speed buff of 1.2 while scoped gives 5 × 1.2 × 0.5 = 3; adding METAL_BODY
         // gives 1.95.
         if(m_character.Weapon.ScopeOn)
-            defaultMovespeed *= 0.5f;
+            moveSpeed *= 0.5f;
 
         if (m_character.Buffs.IsBuffActive("TITAN"))
-            defaultMovespeed *= 0.3f;
+            moveSpeed *= 0.3f;
 
         if (m_character.Buffs.IsBuffActive("METAL_BODY"))
-            defaultMovespeed *= 0.65f;
+            moveSpeed *= 0.65f;
 
         // Only refreshed on the ground, so changes made in mid-air take effect after landing.
         if (m_grounded)
-            m_storedSpeed = defaultMovespeed;
+            m_storedSpeed = moveSpeed;
 
         return m_storedSpeed;
     }

@@ -19,7 +19,7 @@ public class CharacterWeaponInputProvider : IWeaponInputProvider
     {
         // Accuracy is divided by the energy drink buff, while reload time below is multiplied by
         // it: with an energy drink value of 2, accuracy 1 gives 0.5 and reload 1 gives 2.
-        get { return m_character.Buffs.GetCurrentBuff("ACCURACY", 1) * 1 / EnergyDrinkBuff; }
+        get { return m_character.Buffs.GetCurrentBuff("ACCURACY", 1) / EnergyDrinkBuff; }
     }
 
     public float DamageBuff

@@ -403,7 +403,7 @@ public class GameManager : MonoBehaviourPunCallbacks
 
     IEnumerator RoundCountdown(float countdown)
     {
-        UIBattleController.Instance.ShoWCardsMenu(true);
+        UIBattleController.Instance.ShowCardsMenu(true);
         UIBattleController.Instance.Cards.ShowUseKeycode(false);
 
         var timer = countdown;

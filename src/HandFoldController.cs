@@ -47,7 +47,7 @@ public class HandFoldController : MonoBehaviour
         int count = transform.childCount;
 
         // set angle
-        float angle = ((float) count - 1) * m_angleBetweenCards / 2;
+        float angle = (count - 1) * m_angleBetweenCards / 2;
 
         // set height
         float height = m_heightBetweenCards * count;
@@ -64,7 +64,7 @@ public class HandFoldController : MonoBehaviour
             if (count >= 2)
             {
                 // calculate height according to the rest
-                rest = m_selectionCurve.Evaluate((float) index / ((float) count - 1));
+                rest = m_selectionCurve.Evaluate((float) index / (count - 1));
             }
 
             CardWidget card = ch.GetComponent<CardWidget>();

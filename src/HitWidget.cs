@@ -38,8 +38,7 @@ public class HitWidget : MonoBehaviour
         }
         
         var player = GameManager.Instance.LocalPlayer.transform;
-        var newTargetPos = player.forward;
-        transform.LookAt(newTargetPos + transform.position, Vector3.up);
+        transform.LookAt(player.forward + transform.position, Vector3.up);
 
         var interval = m_maxDistance - m_minDistance;
         var t = Mathf.Clamp(Vector3.Distance(player.position, transform.position) - m_minDistance, 0, interval);

@@ -1,7 +1,9 @@
 /*
  * Contract for a menu that sits on a stack, ticks, and handles back.
  */
-using UnityEngine;public interface IMenuStackable
+using UnityEngine;
+
+public interface IMenuStackable
 {
 	bool IsInteractable { get; }
 

@@ -2,7 +2,9 @@
  * Feeds a weapon what it needs from its owner: stat buffs, fire, reload and scope inputs, spread
  * and view state, and where shots start and which way they go.
  */
-using UnityEngine;public interface IWeaponInputProvider
+using UnityEngine;
+
+public interface IWeaponInputProvider
 {
     float AccuracyBuff { get; }
     float DamageBuff { get; }

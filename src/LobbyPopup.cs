@@ -111,7 +111,7 @@ public class LobbyPopup : PopupBase<LobbyPopup>, IRoomEventsListener
 
     public async void OnJoinRandomFailed(short returnCode, string message)
     {
-        if (returnCode == 32760)
+        if (returnCode == RoomReturnCodes.NO_RANDOM_MATCH_FOUND)
         {
             return;
         }

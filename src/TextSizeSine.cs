@@ -24,7 +24,6 @@ public class TextSizeSine : MonoBehaviour
 
         // Size swings between minSize + 1 - amplitude and minSize + 1 + amplitude; with minSize 20
         // and amplitude 4 it ranges from 17 to 25. period scales time.
-        var s = minSize + ((amplitude * Mathf.Sin(Time.time * period)) + 1);
-        text.fontSize = Mathf.Abs(s);
+        text.fontSize = Mathf.Abs(minSize + ((amplitude * Mathf.Sin(Time.time * period)) + 1));
     }
 }

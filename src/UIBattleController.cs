@@ -81,7 +81,7 @@ public class UIBattleController : MonoBehaviour
         hitWidget.Init(damage, damageType, m_hitWidgetPool);
     }
 
-    public void ShoWCardsMenu(bool show)
+    public void ShowCardsMenu(bool show)
     {
         m_cardsController.gameObject.SetActive(show);
     }

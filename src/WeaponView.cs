@@ -57,7 +57,7 @@ public class WeaponView : MonoBehaviour {
         // This overwrites the scale set in Init; invertSize mirrors the model on X.
         transform.localScale = new Vector3(invertSize ? -1 : 1, 1, 1);
         // Slides the model from one unit below the first-person pivot up to the pivot in 0.4 s.
-        ShowInternal(-1.0f, 0.0f, null);
+        Slide(-1.0f, 0.0f, null);
     }
 
     public void Hide(bool firstPerson) {
@@ -67,12 +67,12 @@ public class WeaponView : MonoBehaviour {
         }
         // First person slides the model down one unit, then destroys the object when the tween
         // ends; third person is destroyed at once.
-        ShowInternal(0.0f, -1.0f, () => {
+        Slide(0.0f, -1.0f, () => {
             Destroy(gameObject);
         });
     }
 
-    private void ShowInternal(float startPosY, float endPosY, Action onComplete) {
+    private void Slide(float startPosY, float endPosY, Action onComplete) {
         // Killing an earlier tween stops two moves fighting, for example when Show follows Hide. A
         // killed sequence never reaches its callback, so the earlier onComplete does not run.
         m_showSequence?.Kill();
@@ -133,8 +133,8 @@ public class WeaponView : MonoBehaviour {
         // settings.
         string layerName = firstPerson ? "Weapon" : "Default";
         // Passing true includes inactive children, so even hidden parts get the layer.
-        var tTransforms = gameObject.GetComponentsInChildren<Transform>(true);
-        foreach(Transform t in tTransforms) {
+        var transforms = gameObject.GetComponentsInChildren<Transform>(true);
+        foreach(Transform t in transforms) {
             t.gameObject.layer = LayerMask.NameToLayer(layerName);
         }
     }

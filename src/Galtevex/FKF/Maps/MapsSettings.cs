@@ -35,7 +35,7 @@ namespace Galtevex.FKF.Maps
 
         public MapData Find(eMap mapId)
         {
-            return maps.FindFirst(any => any.id == mapId);
+            return maps.FindFirst(map => map.id == mapId);
         }
     }
 }

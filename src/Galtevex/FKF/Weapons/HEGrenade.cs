@@ -56,12 +56,12 @@ namespace Galtevex.FKF.Weapons
             percent = 0f;
             bool result = false;
 
-            float maxCulls = ch.Ragdoll.Hitboxes.Count;
+            float hitboxCount = ch.Ragdoll.Hitboxes.Count;
             foreach (var hb in ch.Ragdoll.Hitboxes)
             {
                 if (IsPointAtSight(hb.transform.position))
                 {
-                    percent += 1f / maxCulls;
+                    percent += 1f / hitboxCount;
                     result = true;
                 }
             }
@@ -87,12 +87,12 @@ namespace Galtevex.FKF.Weapons
         }
         protected bool IsOnDistance(Transform t, out float damage)
         {
-            float maxDist = m_explosionRadius * m_explosionRadius;
-            float trueDistance = Vector3.SqrMagnitude(t.position - transform.position);
+            float sqrRadius = m_explosionRadius * m_explosionRadius;
+            float sqrDistance = Vector3.SqrMagnitude(t.position - transform.position);
 
-            if (trueDistance <= maxDist)
+            if (sqrDistance <= sqrRadius)
             {
-                damage = Mathf.Lerp(m_explosionMaxDamage, m_explosionMinDamage, trueDistance / maxDist);
+                damage = Mathf.Lerp(m_explosionMaxDamage, m_explosionMinDamage, sqrDistance / sqrRadius);
                 return true;
             }
 

@@ -25,7 +25,7 @@ namespace Galtevex.FKF.Weapons
 
         private Coroutine m_reloadCoroutine;
 
-        private int m_enemyMask;
+        private int m_hitboxLayer;
 
         private float AccuracyBuff => m_input.AccuracyBuff;
         private float DamageBuff => m_input.DamageBuff;
@@ -43,7 +43,7 @@ namespace Galtevex.FKF.Weapons
             m_input = input;
             m_listener = listener;
 
-            m_enemyMask = 10;
+            m_hitboxLayer = 10;
 
             ScopeOn = false;
         }
@@ -177,7 +177,7 @@ namespace Galtevex.FKF.Weapons
                     impactNormal = hit.normal;
                     impactTag = hit.collider.tag;
 
-                    if (hit.collider.gameObject.layer == m_enemyMask)
+                    if (hit.collider.gameObject.layer == m_hitboxLayer)
                     {
                         if (hit.collider.gameObject.TryGetComponent(out HitboxBase hitbox))
                         {
@@ -361,8 +361,7 @@ namespace Galtevex.FKF.Weapons
 
         public void EquipWeapon(string weaponId)
         {
-            var weapon = WeaponsLoader.Instance.GetWeapon(weaponId);
-            EquipWeapon(weapon);
+            EquipWeapon(WeaponsLoader.Instance.GetWeapon(weaponId));
         }
 
         public void EquipWeapon(Weapon weapon)
