@@ -40,21 +40,21 @@ public class CardsFeedContent : MonoBehaviour
             AddFeedMessage(message, m_rivalContainer, m_rivalFeedList);
     }
 
-    private void AddFeedMessage(string message, Transform label, List<string> list)
+    private void AddFeedMessage(string message, Transform container, List<string> list)
     {
         list.Add(message);
 
         // The message being shown stays at index 0 until its delay ends, so a count of 1 means
         // this list was idle. Messages added while it shows only queue behind it.
         if (list.Count == 1 && m_showing == false)
-            ShowFeedMessage(label, list);
+            ShowFeedMessage(container, list);
     }
 
-    private async void ShowFeedMessage(Transform label, List<string> list)
+    private async void ShowFeedMessage(Transform container, List<string> list)
     {
         m_showing = true;
         var widget = m_pool.Spawn();
-        widget.transform.SetParent(label);
+        widget.transform.SetParent(container);
         widget.transform.localPosition = Vector3.zero;
         widget.pool = m_pool;
         widget.StartFeed(list[0], m_feedDuration);
@@ -64,7 +64,7 @@ public class CardsFeedContent : MonoBehaviour
         list.RemoveAt(0);
 
         if (list.Count > 0)
-            ShowFeedMessage(label, list);
+            ShowFeedMessage(container, list);
         else if (m_ownFeedList.Count > 0)
             ShowFeedMessage(m_ownContainer, m_ownFeedList);
         else if (m_rivalFeedList.Count > 0)

@@ -30,18 +30,18 @@ public class CardsLoader
 
 		Card[] cards = Resources.LoadAll<Card>("");
 
-		foreach (Card m in cards)
+		foreach (Card card in cards)
 		{
-			m_cards.Add(m.id, m);
+			m_cards.Add(card.id, card);
 		}
 	}
 
 	public Card Find(int id)
 	{
-		Card m;
-		m_cards.TryGetValue(id, out m);
+		Card card;
+		m_cards.TryGetValue(id, out card);
 
-		return m;
+		return card;
 	}
 
 	public List<Card> GetAllCards()

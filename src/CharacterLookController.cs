@@ -38,7 +38,7 @@ public class CharacterLookController : CharacterSubmodule
     /// <summary>
     /// Velocity carried between frames by the SmoothDamp in TickInternal.
     /// </summary>
-    private Vector3 m_deathRigSeq;
+    private Vector3 m_deathRigVelocity;
 
     private Rigidbody m_camRb;
     private Collider m_camCol;
@@ -115,7 +115,7 @@ public class CharacterLookController : CharacterSubmodule
         {
             // From z -0.7 the rig glides toward z -4 with a 0.4 s smoothing time, pulling the
             // camera out behind the body.
-            m_secondaryRig.localPosition = Vector3.SmoothDamp(m_secondaryRig.localPosition, -Vector3.forward * 4, ref m_deathRigSeq, 0.4f);
+            m_secondaryRig.localPosition = Vector3.SmoothDamp(m_secondaryRig.localPosition, -Vector3.forward * 4, ref m_deathRigVelocity, 0.4f);
         }
 
         UpdateRotation(deltaTime);
@@ -153,13 +153,13 @@ public class CharacterLookController : CharacterSubmodule
         transform.eulerAngles = euler;
 
         // Rotating in x requires a rig because, otherwise, the player would see through his chest
-        Vector3 euler2 = m_camRig.eulerAngles;
-        euler2.x -= aim.y * sensitivity * (FKFInputSettings.invertMouseY ? -1 : 1);
+        Vector3 camRigEuler = m_camRig.eulerAngles;
+        camRigEuler.x -= aim.y * sensitivity * (FKFInputSettings.invertMouseY ? -1 : 1);
         // Necesario para clampear y no pasarse con el giro.
-        if (euler2.x > 180) euler2.x -= 360;
-        euler2.x = Mathf.Clamp(euler2.x, -80, 80);
+        if (camRigEuler.x > 180) camRigEuler.x -= 360;
+        camRigEuler.x = Mathf.Clamp(camRigEuler.x, -80, 80);
 
-        m_camRig.eulerAngles = euler2;
+        m_camRig.eulerAngles = camRigEuler;
     }
     #endregion
 
@@ -177,18 +177,18 @@ public class CharacterLookController : CharacterSubmodule
         // pitch 10 with recoil (1, 3) kicks to pitch 7.
         float startCamRot = m_camRig.localEulerAngles.x;
         float startYRot = transform.eulerAngles.y;
-        float camRecoil = startCamRot;
-        float xRot = startYRot;
+        float kickPitch = startCamRot;
+        float kickYaw = startYRot;
 
-        camRecoil -= recoil.y;
-        xRot -= recoil.x;
+        kickPitch -= recoil.y;
+        kickYaw -= recoil.x;
 
-        Vector3 EulerToRecover = new Vector3(camRecoil, 0, 0);
-        Vector3 HorizontalEuler = new Vector3(0, xRot, 0);
+        Vector3 kickCamEuler = new Vector3(kickPitch, 0, 0);
+        Vector3 kickYawEuler = new Vector3(0, kickYaw, 0);
 
-        if (EulerToRecover.x > 180) EulerToRecover.x -= 360;
+        if (kickCamEuler.x > 180) kickCamEuler.x -= 360;
 
-        EulerToRecover.x = Mathf.Clamp(EulerToRecover.x, -180, 180);
+        kickCamEuler.x = Mathf.Clamp(kickCamEuler.x, -180, 180);
 
         // Lets RecoverRecoil cancel the return as soon as the player moves the aim.
         m_recoveringRecoil = true;
@@ -204,8 +204,8 @@ public class CharacterLookController : CharacterSubmodule
 
         // Each sequence kicks to the offset in 0.05 s, then returns to the starting angles in 0.25
         // s, about 0.3 s in all.
-        m_transformRecoverSeq.Append(transform.DORotateQuaternion(Quaternion.Euler(HorizontalEuler), .05f));
-        m_cameraRigRecoverSeq.Append(m_camRig.DOLocalRotateQuaternion(Quaternion.Euler(EulerToRecover), .05f));
+        m_transformRecoverSeq.Append(transform.DORotateQuaternion(Quaternion.Euler(kickYawEuler), .05f));
+        m_cameraRigRecoverSeq.Append(m_camRig.DOLocalRotateQuaternion(Quaternion.Euler(kickCamEuler), .05f));
 
         m_transformRecoverSeq.Append(transform.DORotateQuaternion(Quaternion.Euler(straightMoveHorizontalEuler), .25f));
         m_cameraRigRecoverSeq.Append(m_camRig.DOLocalRotateQuaternion(Quaternion.Euler(straightMoveEuler), .25f));

@@ -65,7 +65,7 @@ public class CharacterSelectionManager : MonoBehaviour
 
         // Previews are spaced 4 units apart on X, so the third character's renderer sits at x = 8
         // and no two previews share a spot.
-        float posX = 4f;
+        float spacingX = 4f;
         float rendererPosX = 0;
 
         int index = 0;
@@ -76,7 +76,7 @@ public class CharacterSelectionManager : MonoBehaviour
             // side.
             m_menu.CreateWidget(character.characterId, rendererPosX, index % 2 == 0);
 
-            rendererPosX += posX;
+            rendererPosX += spacingX;
 
             index++;
         }

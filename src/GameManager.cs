@@ -224,18 +224,17 @@ public class GameManager : MonoBehaviourPunCallbacks
         // record.
         for (int i = 0; i < RivalPlayers.Count; i++)
         {
-            var index = i;
             var rivalData = new RivalData();
-            rivalData.ReadCustomProperties(index);
+            rivalData.ReadCustomProperties(i);
 
-            RivalPlayers[index].Visuals.SetCharacterId(rivalData.CharacterId);
+            RivalPlayers[i].Visuals.SetCharacterId(rivalData.CharacterId);
 
             if (isSpectator)
             {
-                RivalPlayers[index].Visuals.ShowWithOutline(Color.black);
+                RivalPlayers[i].Visuals.ShowWithOutline(Color.black);
             }
 
-            if (index == 0)
+            if (i == 0)
             {
                 RivalData = rivalData;
                 Performance.opponent_UUID = RivalData.UniqueId;

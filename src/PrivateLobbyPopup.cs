@@ -61,8 +61,7 @@ public class PrivateLobbyPopup : PopupBase<PrivateLobbyPopup>, IRoomEventsListen
          
          m_timeSearching += Time.deltaTime;
          
-         TimeSpan t = TimeSpan.FromSeconds(m_timeSearching);
-         m_timerLabel.text = t.ToString(@"mm\:ss");
+         m_timerLabel.text = TimeSpan.FromSeconds(m_timeSearching).ToString(@"mm\:ss");
          
          if (m_timeSearching >= TIMEOUT)
          {

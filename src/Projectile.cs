@@ -40,8 +40,7 @@ public class Projectile : MonoBehaviour {
         var distance = m_speed * 2.0f * Time.deltaTime;
         m_distance += distance;
         // The round keeps the direction it was fired in, from the fire position toward the aim point.
-        var destinyPosition = m_transform.position + m_direction * distance;
-        m_rb.MovePosition(destinyPosition);
+        m_rb.MovePosition(m_transform.position + m_direction * distance);
         if(m_distance >= m_range) {
             DestroyProjectile();
         }
@@ -55,7 +54,7 @@ public class Projectile : MonoBehaviour {
             if(m_decal != null) {
                 // The up hint is a random direction, which gives each decal a random spin around
                 // the surface normal.
-                var impact = Instantiate(m_decal, hit.point, Quaternion.LookRotation(hit.normal, new Vector3(UnityEngine.Random.Range(0.0f, 1.0f), UnityEngine.Random.Range(0.0f, 1.0f), UnityEngine.Random.Range(0.0f, 1.0f)).normalized)).transform;
+                Instantiate(m_decal, hit.point, Quaternion.LookRotation(hit.normal, new Vector3(UnityEngine.Random.Range(0.0f, 1.0f), UnityEngine.Random.Range(0.0f, 1.0f), UnityEngine.Random.Range(0.0f, 1.0f)).normalized));
             }
             DestroyProjectile();
         }

@@ -77,7 +77,7 @@ public class ScoreCanvasController : MonoBehaviour
         StartCoroutine(RoundCountdown(countdown));
     }
     
-    private void AddScoreInternal(ScoreWidget widget, int amount)
+    private void AddScoreInternal(ScoreWidget widget, int score)
     {
         m_scoreSequence?.Complete(true);
         m_scoreSequence?.Kill();
@@ -101,7 +101,7 @@ public class ScoreCanvasController : MonoBehaviour
         m_scoreSequence.AppendInterval(0.25f);
         m_scoreSequence.Append(m_skullGlowRect.DOScale(0.0f, 0.3f).SetEase(Ease.InBack, 1.05f));
         m_scoreSequence.Append(m_skullRect.DOAnchorPos(widget.AnchoredPosition, 0.55f));
-        m_scoreSequence.Append(widget.RefreshScoreTween(amount));
+        m_scoreSequence.Append(widget.RefreshScoreTween(score));
         m_scoreSequence.Join(m_skullPointRect.DOScale(0.0f, 0.2f));
         m_scoreSequence.Play();
     }

@@ -20,7 +20,6 @@ namespace GunGodz.Users {
                 if(m_instance == null) {
                     m_instance = new User();
                     m_instance.Init();
-                    return m_instance;
                 }
                 return m_instance;
             }
