@@ -144,7 +144,7 @@ public class CardWidget : MonoBehaviour
         if( m_image.sprite == m_unknownCardSprite ) return;
 
         // Unknown cards widen back only to scale 1, smaller than DECK_CARD_SIZE.
-        UnknownSequence( m_unknownCardSprite, 1f );
+        CreateFlipSequence( m_unknownCardSprite, 1f );
         m_unknownSequence.Play();
     }
 
@@ -152,11 +152,11 @@ public class CardWidget : MonoBehaviour
     {
         if( m_image.sprite == Card.cardImage ) return;
 
-        UnknownSequence( Card.cardImage, DECK_CARD_SIZE );
+        CreateFlipSequence( Card.cardImage, DECK_CARD_SIZE );
         m_unknownSequence.Play();
     }
 
-    private void UnknownSequence( Sprite targetSprite, float targetSize )
+    private void CreateFlipSequence( Sprite targetSprite, float targetSize )
     {
         m_unknownSequence?.Kill();
         m_unknownSequence = DOTween.Sequence();
@@ -219,8 +219,7 @@ public class CardWidget : MonoBehaviour
 
         // The sequence takes 1.05 s of unscaled time (0.25 + 0.3 + 0.1 + 0.1 + 0.15 + 0.15); this
         // wait is 1.35 s multiplied by the current Time.timeScale.
-        WaitForSeconds wait = new WaitForSeconds( 1.35f * Time.timeScale );
-        await wait;
+        await new WaitForSeconds( 1.35f * Time.timeScale );
     }
 
     public void SetAsSelected( bool selected, int index, bool refreshHandContent, float duration = 0.3f )

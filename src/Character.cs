@@ -17,7 +17,7 @@ public class Character : MonoBehaviourPun, IPunObservable
 	public CharacterBuffsController Buffs { get; private set; }
 	public CharacterFootstepsController Footsteps { get; private set; }
 
-    public bool IsOwner => !PhotonNetwork.IsConnected || base.photonView.IsMine;
+    public bool IsOwner => !PhotonNetwork.IsConnected || photonView.IsMine;
     public bool Locked => m_locked || MenuBase<PausePopup>.Instance.IsVisible;
 
     private List<Turret> m_activeTurrets;
@@ -161,9 +161,9 @@ public class Character : MonoBehaviourPun, IPunObservable
             turret.Init();
 
         List<Transform> targets = new List<Transform>();
-        foreach (Character rv in GameManager.Instance.RivalPlayers)
+        foreach (Character rival in GameManager.Instance.RivalPlayers)
         {
-            targets.Add(rv.Visuals.Head);
+            targets.Add(rival.Visuals.Head);
         }
 
         turret.SetTargets(targets);
@@ -242,9 +242,9 @@ public class Character : MonoBehaviourPun, IPunObservable
     // Health Wrapper Methods
     public void SendExtraPoisonRPC(float poisonDamage)
     {
-        foreach (Character rv in GameManager.Instance.RivalPlayers)
+        foreach (Character rival in GameManager.Instance.RivalPlayers)
 		{
-            rv.photonView.RPC(BuffConstants.APPLY_TEMPORAL_BUFF_METHOD, RpcTarget.All, BuffConstants.HEALTH_REGEN, -poisonDamage, (int) Buff.eType.Override, 5f);
+            rival.photonView.RPC(BuffConstants.APPLY_TEMPORAL_BUFF_METHOD, RpcTarget.All, BuffConstants.HEALTH_REGEN, -poisonDamage, (int) Buff.eType.Override, 5f);
         }
     }
 

@@ -125,15 +125,15 @@ public class CharacterCardsController : CharacterSubmodule
 			int numCardsToDraw;
 
 			if (GameManager.Performance.rounds == 0)
-				numCardsToDraw = (int)MatchSettings.Instance.initialCards;
+				numCardsToDraw = MatchSettings.Instance.initialCards;
 			else
-				numCardsToDraw = (int)MatchSettings.Instance.cardsPerRound;
+				numCardsToDraw = MatchSettings.Instance.cardsPerRound;
 
 			// A positive cap limits the draw to the planned count minus the cards already held,
 			// clamped to 0..cap. For example, cardsPerRound 3 with 1 card in hand and a cap of 5
 			// draws 2. A cap of zero or less draws the full count.
-			if ((int)MatchSettings.Instance.maxCardsInHand > 0)
-				numCardsToDraw = Mathf.Clamp(numCardsToDraw - m_hand.cards.Count, 0, (int)MatchSettings.Instance.maxCardsInHand);
+			if (MatchSettings.Instance.maxCardsInHand > 0)
+				numCardsToDraw = Mathf.Clamp(numCardsToDraw - m_hand.cards.Count, 0, MatchSettings.Instance.maxCardsInHand);
 
 			List<int> drawedCards = m_deck.DrawCards(numCardsToDraw);
 			m_hand.AddCards(drawedCards);
@@ -158,14 +158,11 @@ public class CharacterCardsController : CharacterSubmodule
 		m_hand.RemoveCard(cardId);
 		m_graveyard.AddCard(cardId);
 
-		{
-			CardEffectFactory.CreateCardEffect(cardId).Activate();
-			CardsLoader.Instance.Find(cardId);
-			m_character.ShowCardFeedback(cardId, true);
+		CardEffectFactory.CreateCardEffect(cardId).Activate();
+		m_character.ShowCardFeedback(cardId, true);
 
-			foreach (var rival in GameManager.Instance.RivalPlayers)
-				rival.photonView.RPC("ShowCardFeedback", RpcTarget.Others, cardId, false);
-		}
+		foreach (var rival in GameManager.Instance.RivalPlayers)
+			rival.photonView.RPC("ShowCardFeedback", RpcTarget.Others, cardId, false);
 
 		UIBattleController.Instance.Cards.RemoveHandChildCard(cardIndex);
 		ShowSelectedCard();
